@@ -138,18 +138,18 @@ namespace FenleZa.Widgets
                 // The settings file can name a different widget type for this ID. In that case a
                 // widget of that type opens with the same ID at the saved position, and this one
                 // closes.
-                if (Convert.ToInt32(WidgetFile.Read("Type", "Main")) != (int)WidgetTypes.Photos)
+                if (Convert.ToInt32(WidgetFile.Read("Type", "Main")) != (int)Widget.WidgetType.Photos)
                 {
                     switch (Convert.ToInt32(WidgetFile.Read("Type", "Main")))
                     {
-                        case (int)WidgetTypes.Time:
+                        case (int)Widget.WidgetType.Time:
                             new TimeWidget(ID)
                             {
                                 Left = Convert.ToDouble(WidgetFile.Read("Left", "Main")),
                                 Top = Convert.ToDouble(WidgetFile.Read("Top", "Main"))
                             }.Show();
                             break;
-                        case (int)WidgetTypes.Date:
+                        case (int)Widget.WidgetType.Date:
                             new DateWidget(ID)
                             {
                                 Left = Convert.ToDouble(WidgetFile.Read("Left", "Main")),
@@ -157,14 +157,14 @@ namespace FenleZa.Widgets
                             }.Show();
 
                             break;
-                        case (int)WidgetTypes.Photos:
+                        case (int)Widget.WidgetType.Photos:
                             new PhotosWidget(ID)
                             {
                                 Left = Convert.ToDouble(WidgetFile.Read("Left", "Main")),
                                 Top = Convert.ToDouble(WidgetFile.Read("Top", "Main"))
                             }.Show();
                             break;
-                        case (int)WidgetTypes.AppShortcut:
+                        case (int)Widget.WidgetType.AppShortcut:
                             new AppShortcutWidget(ID)
                             {
                                 Left = Convert.ToDouble(WidgetFile.Read("Left", "Main")),
@@ -172,14 +172,14 @@ namespace FenleZa.Widgets
                             }.Show();
 
                             break;
-                        case (int)WidgetTypes.Finances:
+                        case (int)Widget.WidgetType.Finances:
                             new FinancesWidget(ID)
                             {
                                 Left = Convert.ToDouble(WidgetFile.Read("Left", "Main")),
                                 Top = Convert.ToDouble(WidgetFile.Read("Top", "Main"))
                             }.Show();
                             break;
-                        case (int)WidgetTypes.Weather:
+                        case (int)Widget.WidgetType.Weather:
                             new WeatherWidget(ID)
                             {
                                 Left = Convert.ToDouble(WidgetFile.Read("Left", "Main")),

@@ -8,7 +8,6 @@ using ModernWpf.Controls;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Timers;
-using FenleZa.Settings.Settings;
 using FenleZa.Utility;
 using FenleZa.Utility.Windows;
 using System.IO;
@@ -24,6 +23,40 @@ using Point = System.Drawing.Point;
 
 namespace FenleZa.Widgets
 {
+    /// <summary>
+    /// The data user32's SetWindowCompositionAttribute takes: which attribute to set, and a
+    /// pointer to its value.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct WindowCompositionAttributeData
+    {
+        public WindowCompositionAttribute Attribute;
+        public IntPtr Data;
+        public int SizeOfData;
+    }
+
+    internal enum WindowCompositionAttribute
+    {
+        WCA_ACCENT_POLICY = 19
+    }
+
+    internal enum AccentState
+    {
+        ACCENT_ENABLE_BLURBEHIND = 3
+    }
+
+    /// <summary>
+    /// The value of WCA_ACCENT_POLICY, laid out as user32 reads it.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct AccentPolicy
+    {
+        public AccentState AccentState;
+        public int AccentFlags;
+        public int GradientColor;
+        public int AnimationId;
+    }
+
     /// <summary>
     /// Interactielogica voor TimeWidget.xaml
     /// </summary>

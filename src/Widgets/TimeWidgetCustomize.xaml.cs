@@ -1,6 +1,5 @@
 using FenleZa.Utility;
 using FenleZa.Utility.Windows;
-using MicaWPF.Core;
 using ModernWpf;
 using System;
 using System.Collections.Generic;
