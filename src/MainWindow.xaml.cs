@@ -469,7 +469,15 @@ namespace FenleZa
 		/// </summary>
 		public async void InitializeWidgets()
 		{
-			await ClientConfig.Instance.LoadClientConfigAsync();
+			try
+			{
+				await ClientConfig.Instance.LoadClientConfigAsync();
+			}
+			catch (Exception)
+			{
+				// A failed download keeps the settings ClientConfig already has, and the widgets
+				// still load.
+			}
 			AllWidgets.Clear();
 			foreach (string WidgetURL in Directory.GetFiles(AppDataURL + "FenleZa\\Widgets"))
 			{

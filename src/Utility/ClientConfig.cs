@@ -1,3 +1,4 @@
+using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -7,7 +8,10 @@ namespace FenleZa.Utility;
 public class ClientConfig
 {
     public static readonly ClientConfig Instance = new();
-    public string FinancesApiUrl => "https://finances.api.example";
+    /// <summary>
+    /// The quotes service: the FENLEZA_FINANCES_API_URL environment variable when it is set.
+    /// </summary>
+    public string FinancesApiUrl => Environment.GetEnvironmentVariable("FENLEZA_FINANCES_API_URL") ?? "https://finances.api.example";
 
     private ClientConfigResponse _defaultConfig = new() { PollFrequency = 60 };
     private ClientConfigResponse _config;

@@ -67,7 +67,7 @@ namespace FenleZa.Widgets
         private string AppDataURL = Environment.GetEnvironmentVariable("appdata") + "\\";
         private System.Timers.Timer UpdateWeather = new System.Timers.Timer();
         private bool CanMove = true;
-        private string APIKey = "YOUR_WEATHER_API_KEY";
+        private string APIKey = Environment.GetEnvironmentVariable("FENLEZA_WEATHER_API_KEY") ?? "YOUR_WEATHER_API_KEY";
         private string City = "Ostrava";
         private WeatherType CurrentWeatherType = WeatherType.Null;
         private string Separator = ":";

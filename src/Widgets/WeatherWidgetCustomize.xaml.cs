@@ -778,12 +778,12 @@ namespace FenleZa.Widgets
                                 // forecast endpoint. Each stores the name the service returns
                                 // rather than the typed text, so the saved city has the service's
                                 // spelling. The forecast response keeps that name under city.name.
-                                dynamic normal = JObject.Parse(await httpClient.GetStringAsync(new Uri("https://api.openweathermap.org/data/2.5/weather?q=" + SetCityTextBox.Text + "&units=metric&appid=YOUR_OPENWEATHERMAP_API_KEY")));
+                                dynamic normal = JObject.Parse(await httpClient.GetStringAsync(new Uri("https://api.openweathermap.org/data/2.5/weather?q=" + SetCityTextBox.Text + "&units=metric&appid=" + (Environment.GetEnvironmentVariable("FENLEZA_WEATHER_API_KEY") ?? "YOUR_OPENWEATHERMAP_API_KEY"))));
                                 SetCityTextBox.Text = Convert.ToString(normal["name"]);
                                 widgetConfig.Write("City", SetCityTextBox.Text, "Preferences");
                                 break;
                             case 1:
-                                dynamic hours = JObject.Parse(await httpClient.GetStringAsync(new Uri("https://api.openweathermap.org/data/2.5/forecast?q=" + SetCityTextBox.Text + "&units=metric&appid=YOUR_OPENWEATHERMAP_API_KEY")));
+                                dynamic hours = JObject.Parse(await httpClient.GetStringAsync(new Uri("https://api.openweathermap.org/data/2.5/forecast?q=" + SetCityTextBox.Text + "&units=metric&appid=" + (Environment.GetEnvironmentVariable("FENLEZA_WEATHER_API_KEY") ?? "YOUR_OPENWEATHERMAP_API_KEY"))));
                                 SetCityTextBox.Text = Convert.ToString(hours["city"]["name"]);
                                 widgetConfig.Write("City", SetCityTextBox.Text, "Preferences");
                                 break;
