@@ -248,7 +248,7 @@ namespace FenleZa
 				BetterTouchSupport = bool.Parse(SettingsConfig.KeyExists("BetterTouchSupport", "Preferences") ? SettingsConfig.Read("BetterTouchSupport", "Preferences") : "false");
 				ThemeManager tm = ThemeManager.Current;
 
-				if (WinTheme == "1" && tm.ActualApplicationTheme == ApplicationTheme.Dark)
+				if ((WinTheme == "1") != (tm.ActualApplicationTheme == ApplicationTheme.Light))
 				{
 					if (bool.Parse(SettingsConfig.KeyExists("UseSystemTheme", "Appearance") ? SettingsConfig.Read("UseSystemTheme", "Appearance") : "true") == true)
 					{

@@ -708,7 +708,7 @@ namespace FenleZa.Widgets
                     {
                         foreach (var cryptoCurrency in data["data"])
                         {
-                            if (Convert.ToString(cryptoCurrency["symbol"]) == Symbol)
+                            if (Convert.ToString(cryptoCurrency["symbol"]) == Symbol.Replace("/", ""))
                             {
                                 LoadingContentDialog.Hide();
 

@@ -362,13 +362,13 @@ namespace FenleZa.Widgets
         private void PhotosWidgetWindow_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove needs the left button to be held, which is why the button state is checked
-            // here. The stored position is the one from before this drag.
+            // here. DragMove returns once the button is released, so the dropped position is saved.
             if (Mouse.LeftButton == MouseButtonState.Pressed && CanMove)
             {
+                DragMove();
                 IniFile WidgetFile = new IniFile(AppDataURL + @"FenleZa\Widgets\widget_" + ID + ".ini");
                 WidgetFile.Write("Left", PhotosWidgetWindow.Left.ToString(), "Main");
                 WidgetFile.Write("Top", PhotosWidgetWindow.Top.ToString(), "Main");
-                DragMove();
             }
         }
 

@@ -156,15 +156,15 @@ namespace FenleZa.Widgets
             SelectAppIconButton.IsEnabled = AppIconVisibleToggleSwitch.IsOn && CustomAppIconToggleSwitch.IsOn;
             AppIconSizeNumberBox.IsEnabled = AppIconVisibleToggleSwitch.IsOn;
 
-            AppShortcutFontSizeNumberBox.Value = double.Parse(Ini.KeyExists("AppShortcutFontSize", "Appearance") ? Ini.Read("AppShortcutFontSize", "Appearance") : "48");
+            AppShortcutFontSizeNumberBox.Value = double.Parse(Ini.KeyExists("AppShortcutNameFontSize", "Appearance") ? Ini.Read("AppShortcutNameFontSize", "Appearance") : "48");
             // Colours are stored as text that ColorConverter can parse, such as "#AARRGGBB". The
             // default background is black at alpha 60.
             BackgroundColorPicker.SelectedColor = Ini.KeyExists("Background", "Appearance") ? (Color)ColorConverter.ConvertFromString(Ini.Read("Background", "Appearance")) : Color.FromArgb(60, 0, 0, 0);
-            AppShortcutForegroundColorPicker.SelectedColor = Ini.KeyExists("AppShortcutForeground", "Appearance") ? (Color)ColorConverter.ConvertFromString(Ini.Read("AppShortcutForeground", "Appearance")) : Color.FromArgb(255, 255, 255, 255);
+            AppShortcutForegroundColorPicker.SelectedColor = Ini.KeyExists("AppShortcutNameForeground", "Appearance") ? (Color)ColorConverter.ConvertFromString(Ini.Read("AppShortcutNameForeground", "Appearance")) : Color.FromArgb(255, 255, 255, 255);
             BgCornerRadiusNumberBox.Value = double.Parse(Ini.KeyExists("CornerRadius", "Appearance") ? Ini.Read("CornerRadius", "Appearance") : "25");
             IconCornerRadiusNumberBox.Value = double.Parse(Ini.KeyExists("IconCornerRadius", "Appearance") ? Ini.Read("IconCornerRadius", "Appearance") : "0");
-            AppShortcutNameFontStyleComboBox.Text = Ini.KeyExists("AppShortcutFontStyle", "Appearance") ? Ini.Read("AppShortcutFontStyle", "Appearance") : "Normal";
-            AppShortcutNameFontWeightComboBox.Text = Ini.KeyExists("AppShortcutFontWeight", "Appearance") ? Ini.Read("AppShortcutFontWeight", "Appearance") : "Normal";
+            AppShortcutNameFontStyleComboBox.Text = Ini.KeyExists("AppShortcutNameFontStyle", "Appearance") ? Ini.Read("AppShortcutNameFontStyle", "Appearance") : "Normal";
+            AppShortcutNameFontWeightComboBox.Text = Ini.KeyExists("AppShortcutNameFontWeight", "Appearance") ? Ini.Read("AppShortcutNameFontWeight", "Appearance") : "Normal";
             // The list is built from the installed fonts. Each item shows its name in its own
             // font. Content is a FontFamily, whose ToString gives the family name that is saved
             // and matched later.
@@ -181,7 +181,7 @@ namespace FenleZa.Widgets
             }
             // This must come after the list is filled, or there is no item for the saved name to
             // match.
-            AppShortcutFontFamilyComboBox.Text = Ini.KeyExists("AppShortcutFont", "Appearance") ? Ini.Read("AppShortcutFont", "Appearance") : "Segoe UI Variable Display";
+            AppShortcutFontFamilyComboBox.Text = Ini.KeyExists("AppShortcutNameFont", "Appearance") ? Ini.Read("AppShortcutNameFont", "Appearance") : "Segoe UI Variable Display";
 
             // Set last, once every control holds its loaded value, so that only later user changes
             // are saved.
