@@ -1,8 +1,8 @@
-// Stand-in for the ModernWpfUI package: a header drawn above a control, and a placeholder drawn
-// in an empty text box.
-using System.Globalization;
+// Stand-in for the ModernWpfUI package: a header shown above a control, and a placeholder shown in
+// an empty text box.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 
@@ -26,7 +26,7 @@ namespace ModernWpf.Controls
         {
             if (d is FrameworkElement element)
             {
-                // The header takes room above the control, once.
+                // The header takes room above the control.
                 if (e.Property == HeaderProperty && e.OldValue == null && e.NewValue != null)
                 {
                     element.Margin = new Thickness(element.Margin.Left, element.Margin.Top + HeaderHeight, element.Margin.Right, element.Margin.Bottom);
@@ -38,47 +38,68 @@ namespace ModernWpf.Controls
 
         private static void Element_Loaded(object sender, RoutedEventArgs e)
         {
-            UIElement element = (UIElement)sender;
+            FrameworkElement element = (FrameworkElement)sender;
             AdornerLayer layer = AdornerLayer.GetAdornerLayer(element);
-            if (layer != null && layer.GetAdorners(element) == null)
+            if (layer == null || layer.GetAdorners(element) != null)
             {
-                layer.Add(new TextAdorner(element));
+                return;
+            }
+            if (GetHeader(element) is object header)
+            {
+                TextBlock text = new TextBlock { Text = header.ToString() };
+                text.SetBinding(TextBlock.ForegroundProperty, new Binding("Foreground") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(Window), 1) });
+                layer.Add(new TextAdorner(element, text, new Point(0, -HeaderHeight), () => element.IsVisible));
+            }
+            if (GetPlaceholderText(element) is string placeholder && element is TextBox textBox)
+            {
+                TextBlock text = new TextBlock { Text = placeholder, Opacity = 0.5 };
+                text.SetBinding(TextBlock.ForegroundProperty, new Binding("Foreground") { Source = textBox });
+                TextAdorner adorner = new TextAdorner(element, text, new Point(textBox.Padding.Left + 3, textBox.Padding.Top + 1), () => textBox.IsVisible && textBox.Text.Length == 0);
+                textBox.TextChanged += (s, args) => adorner.Update();
+                layer.Add(adorner);
             }
         }
 
+        /// <summary>
+        /// Shows one text at a place relative to the control, while the control is visible (and,
+        /// for a placeholder, empty).
+        /// </summary>
         private class TextAdorner : Adorner
         {
-            public TextAdorner(UIElement element) : base(element)
+            private readonly TextBlock Text;
+            private readonly Point Position;
+            private readonly System.Func<bool> Shown;
+
+            public TextAdorner(UIElement element, TextBlock text, Point position, System.Func<bool> shown) : base(element)
             {
                 IsHitTestVisible = false;
-                if (element is TextBox textBox)
-                {
-                    textBox.TextChanged += (sender, e) => InvalidateVisual();
-                }
+                Text = text;
+                Position = position;
+                Shown = shown;
+                AddVisualChild(Text);
+                element.IsVisibleChanged += (s, e) => Update();
+                Update();
             }
 
-            protected override void OnRender(DrawingContext drawingContext)
+            public void Update()
             {
-                Control control = AdornedElement as Control;
-                Brush foreground = control?.Foreground ?? Brushes.Black;
-                double fontSize = control?.FontSize ?? 12;
-                object header = GetHeader(AdornedElement);
-                if (header != null)
-                {
-                    drawingContext.DrawText(Text(header.ToString(), foreground, fontSize), new Point(0, -HeaderHeight));
-                }
-                string placeholder = GetPlaceholderText(AdornedElement);
-                if (placeholder != null && AdornedElement is TextBox textBox && textBox.Text.Length == 0)
-                {
-                    drawingContext.PushOpacity(0.5);
-                    drawingContext.DrawText(Text(placeholder, foreground, fontSize), new Point(textBox.Padding.Left + 4, textBox.Padding.Top + 2));
-                    drawingContext.Pop();
-                }
+                Text.Visibility = Shown() ? Visibility.Visible : Visibility.Collapsed;
             }
 
-            private FormattedText Text(string text, Brush foreground, double fontSize)
+            protected override int VisualChildrenCount => 1;
+
+            protected override Visual GetVisualChild(int index) => Text;
+
+            protected override Size MeasureOverride(Size constraint)
             {
-                return new FormattedText(text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), fontSize, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+                Text.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                return AdornedElement.RenderSize;
+            }
+
+            protected override Size ArrangeOverride(Size finalSize)
+            {
+                Text.Arrange(new Rect(Position, Text.DesiredSize));
+                return finalSize;
             }
         }
     }
