@@ -20,7 +20,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
         Error
     }
 
-    public class TaskbarIcon : FrameworkElement, IDisposable
+    public class TaskbarIcon : FrameworkElement
     {
         public static readonly DependencyProperty ToolTipTextProperty =
             DependencyProperty.Register(nameof(ToolTipText), typeof(string), typeof(TaskbarIcon),
@@ -70,7 +70,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
             }
         }
 
-        public void Dispose()
+        private void Dispose()
         {
             Icon.Visible = false;
             Icon.Dispose();
