@@ -494,31 +494,28 @@ namespace FenleZa
 					else
 					{
 						// Types outside 0 to 5 open no window but are still added to the list.
-						// Left and Top are applied after Show.
+						// Types 0 to 3 show themselves from their constructors as their Visible
+						// key says; 4 and 5 are shown here. Left and Top are applied after.
 						switch (Convert.ToInt64(WidgetConfig.Read("Type", "Main")))
 						{
 							case 0:
 								TimeWidget widget1 = new(widgetID);
-								widget1.Show();
 								widget1.Left = Convert.ToDouble(WidgetConfig.Read("Left", "Main"));
 								widget1.Top = Convert.ToDouble(WidgetConfig.Read("Top", "Main"));
 								break;
 
 							case 1:
 								DateWidget widget2 = new(widgetID);
-								widget2.Show();
 								widget2.Left = Convert.ToDouble(WidgetConfig.Read("Left", "Main"));
 								widget2.Top = Convert.ToDouble(WidgetConfig.Read("Top", "Main"));
 								break;
 							case 2:
 								PhotosWidget widget3 = new(widgetID);
-								widget3.Show();
 								widget3.Left = Convert.ToDouble(WidgetConfig.Read("Left", "Main"));
 								widget3.Top = Convert.ToDouble(WidgetConfig.Read("Top", "Main"));
 								break;
 							case 3:
 								AppShortcutWidget widget4 = new(widgetID);
-								widget4.Show();
 								widget4.Left = Convert.ToDouble(WidgetConfig.Read("Left", "Main"));
 								widget4.Top = Convert.ToDouble(WidgetConfig.Read("Top", "Main"));
 								break;

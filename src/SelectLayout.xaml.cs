@@ -166,8 +166,9 @@ namespace FenleZa
             AllLayouts.Clear();
 
             // The Layouts folder must already exist here, because GetDirectories throws otherwise.
-            // The constructor calls this without a try.
-            foreach (string directory in Directory.GetDirectories(AppDataURL + "FenleZa\\Layouts"))
+            // The constructor calls this without a try. The folders are taken in the order of
+            // their number prefix, so "10_<ID>" comes after "9_<ID>".
+            foreach (string directory in Directory.GetDirectories(AppDataURL + "FenleZa\\Layouts").OrderBy(d => Convert.ToInt32(Path.GetFileName(d).Split('_')[0])))
             {
                 // When StopInit is set, this pass stops at the next folder and the flag is reset,
                 // so only one pass is cut short.
@@ -429,12 +430,12 @@ namespace FenleZa
                 AllLayouts.Remove(tempLayout);
                 Directory.Delete(AppDataURL + "FenleZa\\Layouts\\" + tempLayoutIndex + "_" + tempLayoutID, true);
 
-                List<string> allLayoutsList = Directory.GetDirectories(AppDataURL + "FenleZa\\Layouts").ToList();
+                List<string> allLayoutsList = Directory.GetDirectories(AppDataURL + "FenleZa\\Layouts").OrderBy(d => Convert.ToInt32(Path.GetFileName(d).Split('_')[0])).ToList();
 
                 for (int i = 0; i < allLayoutsList.Count; i++)
                 {
-                    // Folders are renumbered so their prefixes run 0..n-1 again, in the order
-                    // GetDirectories returns them. NewLayoutButton_Click takes the folder count as
+                    // Folders are renumbered so their prefixes run 0..n-1 again, in the order of
+                    // their number prefix. NewLayoutButton_Click takes the folder count as
                     // the next prefix, so a gap would make a later new layout reuse an existing
                     // prefix. Only the text between the first and second underscore is kept as the
                     // ID.

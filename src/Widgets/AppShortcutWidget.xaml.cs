@@ -57,14 +57,16 @@ namespace FenleZa.Widgets
 
         /// <summary>
         /// The storyboard is shared, so this runs after every hover, press and leave animation.
-        /// Only after the leave animation are the Width and Height animations removed. That lets
-        /// the sizes read from the settings file apply again instead of the held end value.
+        /// Only after the leave animation are the Width, Height and FontSize animations removed.
+        /// That lets the sizes read from the settings file apply again instead of the held end
+        /// value.
         /// </summary>
         private void HoverAnimationStoryboard_Completed(object sender, EventArgs e){
             ButtonAnimationStoryboard.Children.Clear();
             if (MouseLeft){
                 ShortcutImageBorder.BeginAnimation(WidthProperty, null);
                 ShortcutImageBorder.BeginAnimation(HeightProperty, null);
+                AppShortcutNameTextBlock.BeginAnimation(TextBlock.FontSizeProperty, null);
             }
             MouseLeft = false;
         }
@@ -207,8 +209,8 @@ namespace FenleZa.Widgets
                         AppShortcutNameTextBlock.Text = widgetIni.KeyExists("AppName", "Preferences") ? widgetIni.Read("AppName", "Preferences") : "Application";
                         // One AppIconSize value sets both width and height, which keeps the icon
                         // square. The default of 70 matches the XAML.
-                        ShortcutImageBorder.Width = Convert.ToInt32(widgetIni.KeyExists("AppIconSize", "Preferences") ? widgetIni.Read("AppIconSize", "Preferences") : "70");
-                        ShortcutImageBorder.Height = Convert.ToInt32(widgetIni.KeyExists("AppIconSize", "Preferences") ? widgetIni.Read("AppIconSize", "Preferences") : "70");
+                        ShortcutImageBorder.Width = MoreUtilities.GetNumberFromIni("AppIconSize", "Preferences", 70, widgetIni);
+                        ShortcutImageBorder.Height = MoreUtilities.GetNumberFromIni("AppIconSize", "Preferences", 70, widgetIni);
                         var isShown = widgetIni.KeyExists("ShortcutNameVisible", "Preferences") ? widgetIni.Read("ShortcutNameVisible", "Preferences") == "True" ? Visibility.Visible : Visibility.Collapsed : Visibility.Visible;
                         if (isShown != this.ShortcutNameVisibility)
                         {
@@ -231,7 +233,7 @@ namespace FenleZa.Widgets
                         // computed from this value.
                         DefaultIconSize = ShortcutImageBorder.Width;
                         // A missing key gives 48, while an explicit 0 gives 45.
-                        int appshcnamem = Convert.ToInt32(widgetIni.KeyExists("AppShortcutNameFontSize", "Appearance") ? widgetIni.Read("AppShortcutNameFontSize", "Appearance") : "48");
+                        int appshcnamem = MoreUtilities.GetNumberFromIni("AppShortcutNameFontSize", "Appearance", 48, widgetIni);
                         AppShortcutNameTextBlock.FontSize = appshcnamem == 0 ? 45 : appshcnamem;
                         // The colour string goes through ColorConverter, for example "#78000000".
                         // The default ARGB(120, 0, 0, 0) is the same colour as the XAML's

@@ -735,6 +735,8 @@ namespace FenleZa.Widgets
                                 }
                             }
                         }
+
+                        LoadingContentDialog.Hide();
                     }
                     else
                     {
@@ -775,11 +777,12 @@ namespace FenleZa.Widgets
                 IniFile ini = new(AppDataURL + @"FenleZa\Widgets\widget_" + ID + ".ini");
 
                 // The entry is removed together with the '|' before it when one exists, so
-                // removing "B" from "A|B|C" gives "A|C".
+                // removing "B" from "A|B|C" gives "A|C"; the first entry goes with the '|' after
+                // it, so removing "A" gives "B|C".
                 ini.Write("Symbols", ini.Read("Symbols", "Preferences").Replace(
                     ini.Read("Symbols", "Preferences").Contains("|" + SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "")) ?
                     "|" + SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "") :
-                    SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "") , ""), "Preferences");
+                    SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "") + "|", ""), "Preferences");
 
                 string sbcbt = SymbolComboBox.Text;
 

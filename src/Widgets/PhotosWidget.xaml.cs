@@ -268,8 +268,8 @@ namespace FenleZa.Widgets
                 }
                     PhotoTextVisibility = WidgetFile.KeyExists("PhotoTextVisible", "Preferences") ? (bool.Parse(WidgetFile.Read("PhotoTextVisible", "Preferences")) ? Visibility.Visible : Visibility.Collapsed) : Visibility.Visible;
                 PhotoTextTextBlock.Visibility = PhotoTextVisibility; 
-                TransitionDuration = Convert.ToInt32(WidgetFile.KeyExists("TransitionDuration", "Preferences") ? WidgetFile.Read("TransitionDuration", "Preferences") : "5");
-                TransitionDelay = Convert.ToInt32(WidgetFile.KeyExists("TransitionDelay", "Preferences") ? WidgetFile.Read("TransitionDelay", "Preferences") : "10");
+                TransitionDuration = MoreUtilities.GetNumberFromIni("TransitionDuration", "Preferences", 5, WidgetFile);
+                TransitionDelay = MoreUtilities.GetNumberFromIni("TransitionDelay", "Preferences", 10, WidgetFile);
 
                 // TransitionDelay is stored in seconds, so 10 gives an interval of 10000 ms.
                 PhotoDelay.Interval = TimeSpan.FromMilliseconds(TransitionDelay * 1000);
@@ -342,7 +342,7 @@ namespace FenleZa.Widgets
                 }
 
                 PhotoText = WidgetFile.KeyExists("PhotoText", "Preferences") ? WidgetFile.Read("PhotoText", "Preferences") : "My Photos";
-                int clockFontSize = Convert.ToInt32(WidgetFile.KeyExists("PhotoTextFontSize", "Appearance") ? WidgetFile.Read("PhotoTextFontSize", "Appearance") : "48");
+                int clockFontSize = MoreUtilities.GetNumberFromIni("PhotoTextFontSize", "Appearance", 48, WidgetFile);
                 // A stored font size of 0 falls back to 45.
                 PhotoTextTextBlock.FontSize = clockFontSize == 0 ? 45 : clockFontSize;
                 // The colour string is parsed by ColorConverter. Without a stored colour, the text
@@ -415,6 +415,7 @@ namespace FenleZa.Widgets
                 {
                     BackgroundBorder2.Opacity = 1;
                     FadeAnimationStoryboard_Completed(new object(), new EventArgs());
+                    return;
                 }
                 else if (TransitionType == "Fade")
                 {
@@ -459,6 +460,7 @@ namespace FenleZa.Widgets
                 {
                     BackgroundBorder2.Opacity = 0;
                     FadeAnimationStoryboard_Completed(new object(), new EventArgs());
+                    return;
                 }
                 else if (TransitionType == "Fade")
                 {

@@ -437,9 +437,9 @@ namespace FenleZa.Widgets
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("Background", "Appearance"))) :
                 new SolidColorBrush(Color.FromArgb(120, 0, 0, 0));
 
-            // Convert.ToInt32 accepts whole numbers only, so a stored value such as "12.5" throws.
-            // A stored 0 falls back to the default size, here 48.
-            int currentTempFontSize = Convert.ToInt32(ini.KeyExists("CurrentTemperatureFontSize", "Appearance") == true ? ini.Read("CurrentTemperatureFontSize", "Appearance") : "48");
+            // A stored fraction such as "12.5" is cut to 12. A stored 0 falls back to the default
+            // size, here 48.
+            int currentTempFontSize = MoreUtilities.GetNumberFromIni("CurrentTemperatureFontSize", "Appearance", 48, ini);
             CurrentTemperatureTextBlock.FontSize = currentTempFontSize == 0 ? 48 : currentTempFontSize;
             CurrentTemperatureTextBlock.Foreground = ini.KeyExists("CurrentTemperatureForeground", "Appearance") ?
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("CurrentTemperatureForeground", "Appearance"))) :
@@ -453,7 +453,7 @@ namespace FenleZa.Widgets
             CurrentTemperatureTextBlock.FontWeight = MoreUtilities.GetFontWeight(ini.KeyExists("CurrentTemperatureFontWeight", "Appearance") == true ?
                 ini.Read("CurrentTemperatureFontWeight", "Appearance") : "Bold");
 
-            int currentCityFontSize = Convert.ToInt32(ini.KeyExists("CurrentCityFontSize", "Appearance") == true ? ini.Read("CurrentCityFontSize", "Appearance") : "16");
+            int currentCityFontSize = MoreUtilities.GetNumberFromIni("CurrentCityFontSize", "Appearance", 16, ini);
             CurrentWeatherLocationTextBlock.FontSize = currentCityFontSize == 0 ? 16 : currentCityFontSize;
             CurrentWeatherLocationTextBlock.Foreground = ini.KeyExists("CurrentCityForeground", "Appearance") ?
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("CurrentCityForeground", "Appearance"))) :
@@ -465,7 +465,7 @@ namespace FenleZa.Widgets
             CurrentWeatherLocationTextBlock.FontWeight = MoreUtilities.GetFontWeight(ini.KeyExists("CurrentCityFontWeight", "Appearance") == true ?
                 ini.Read("CurrentCityFontWeight", "Appearance") : "Normal");
 
-            int currentDescriptionFontSize = Convert.ToInt32(ini.KeyExists("CurrentDescriptionFontSize", "Appearance") == true ? ini.Read("CurrentDescriptionFontSize", "Appearance") : "16");
+            int currentDescriptionFontSize = MoreUtilities.GetNumberFromIni("CurrentDescriptionFontSize", "Appearance", 16, ini);
             CurrentWeatherDescriptionTextBlock.FontSize = currentDescriptionFontSize == 0 ? 16 : currentDescriptionFontSize;
             CurrentWeatherDescriptionTextBlock.Foreground = ini.KeyExists("CurrentDescriptionForeground", "Appearance") ?
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("CurrentDescriptionForeground", "Appearance"))) :
@@ -477,7 +477,7 @@ namespace FenleZa.Widgets
             CurrentWeatherDescriptionTextBlock.FontWeight = MoreUtilities.GetFontWeight(ini.KeyExists("CurrentDescriptionFontWeight", "Appearance") == true ?
                 ini.Read("CurrentDescriptionFontWeight", "Appearance") : "Normal");
 
-            int Hours24CityFontSize = Convert.ToInt32(ini.KeyExists("Hours24CityFontSize", "Appearance") == true ? ini.Read("Hours24CityFontSize", "Appearance") : "16");
+            int Hours24CityFontSize = MoreUtilities.GetNumberFromIni("Hours24CityFontSize", "Appearance", 16, ini);
             Hours24WeatherLocationTextBlock.FontSize = Hours24CityFontSize == 0 ? 16 : Hours24CityFontSize;
             Hours24WeatherLocationTextBlock.Foreground = ini.KeyExists("Hours24CityForeground", "Appearance") ?
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("Hours24CityForeground", "Appearance"))) :
@@ -490,7 +490,7 @@ namespace FenleZa.Widgets
                 ini.Read("Hours24CityFontWeight", "Appearance") : "Normal");
 
 
-            int Hours24TemperatureFontSize = Convert.ToInt32(ini.KeyExists("Hours24TemperatureFontSize", "Appearance") == true ? ini.Read("Hours24TemperatureFontSize", "Appearance") : "12");
+            int Hours24TemperatureFontSize = MoreUtilities.GetNumberFromIni("Hours24TemperatureFontSize", "Appearance", 12, ini);
             Hours24Hour1TemperatureTextBlock.FontSize = Hours24TemperatureFontSize == 0 ? 12 : Hours24TemperatureFontSize;
             Hours24Hour1TemperatureTextBlock.Foreground = ini.KeyExists("Hours24TemperatureForeground", "Appearance") ?
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("Hours24TemperatureForeground", "Appearance"))) :
@@ -546,7 +546,7 @@ namespace FenleZa.Widgets
             Hours24Hour8TemperatureTextBlock.FontStyle = Hours24Hour1TemperatureTextBlock.FontStyle;
             Hours24Hour8TemperatureTextBlock.FontWeight = Hours24Hour1TemperatureTextBlock.FontWeight;
 
-            int Hours24TimeFontSize = Convert.ToInt32(ini.KeyExists("Hours24TimeFontSize", "Appearance") == true ? ini.Read("Hours24TimeFontSize", "Appearance") : "12");
+            int Hours24TimeFontSize = MoreUtilities.GetNumberFromIni("Hours24TimeFontSize", "Appearance", 12, ini);
             Hours24Hour1TextBlock.FontSize = Hours24TimeFontSize == 0 ? 12 : Hours24TimeFontSize;
             Hours24Hour1TextBlock.Foreground = ini.KeyExists("Hours24TimeForeground", "Appearance") ?
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString(ini.Read("Hours24TimeForeground", "Appearance"))) :

@@ -798,6 +798,8 @@ namespace FenleZa.Widgets
                         Error = true;
                     }
 
+                    LoadingContentDialog.Hide();
+
                     // The button stays disabled for 15 seconds after every attempt, whether it
                     // failed or succeeded. This spaces out requests to the weather service.
                     int Seconds = 15;
