@@ -3,8 +3,10 @@
 // NotifyIcon does the work, with the default application icon.
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
 using System.Windows.Markup;
 using Forms = System.Windows.Forms;
 
@@ -14,10 +16,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
 {
     public enum BalloonIcon
     {
-        None,
-        Info,
-        Warning,
-        Error
+        Info = 1
     }
 
     public class TaskbarIcon : FrameworkElement
@@ -66,9 +65,26 @@ namespace Hardcodet.Wpf.TaskbarNotification
             else if (e.Button == Forms.MouseButtons.Right && ContextMenu != null)
             {
                 ContextMenu.Placement = PlacementMode.MousePoint;
+                ContextMenu.Opened -= ContextMenu_Opened;
+                ContextMenu.Opened += ContextMenu_Opened;
                 ContextMenu.IsOpen = true;
             }
         }
+
+        /// <summary>
+        /// A tray menu closes on a click outside it only while its program is the foreground
+        /// window.
+        /// </summary>
+        private void ContextMenu_Opened(object sender, RoutedEventArgs e)
+        {
+            if (PresentationSource.FromVisual(ContextMenu) is HwndSource source)
+            {
+                SetForegroundWindow(source.Handle);
+            }
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
 
         private void Dispose()
         {

@@ -61,7 +61,7 @@ namespace Xceed.Wpf.Toolkit
             TextBox = GetTemplateChild("PART_TextBox") as TextBox;
             if (TextBox != null)
             {
-                TextBox.LostFocus += (sender, e) => CommitText();
+                TextBox.LostKeyboardFocus += (sender, e) => CommitText();
                 TextBox.KeyDown += (sender, e) => { if (e.Key == Key.Enter) CommitText(); };
                 ShowColor();
             }

@@ -13,7 +13,6 @@ namespace ModernWpf.Controls
     {
         None,
         Primary,
-        Secondary,
         Close
     }
 
@@ -58,7 +57,8 @@ namespace ModernWpf.Controls
         public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
 
         /// <summary>
-        /// The window a dialog created in code is centred on, once that window has been shown.
+        /// The window a dialog created in code is centred on; one shown before that window waits
+        /// until the window has been rendered.
         /// </summary>
         public Window Owner { get; set; }
 
@@ -84,6 +84,18 @@ namespace ModernWpf.Controls
             if (Shown == null || Shown.Task.IsCompleted)
             {
                 Shown = new TaskCompletionSource<bool>();
+            }
+            if (Parent == null && HostWindow == null && Owner != null && !Owner.IsVisible)
+            {
+                // The owner is not shown yet: the dialog opens over it once it has been rendered.
+                EventHandler rendered = null;
+                rendered = (sender, e) =>
+                {
+                    Owner.ContentRendered -= rendered;
+                    ShowAsync();
+                };
+                Owner.ContentRendered += rendered;
+                return Shown.Task;
             }
             Foreground = ThemeManager.Current.ActualApplicationTheme == ApplicationTheme.Dark ? Brushes.White : Brushes.Black;
             UpdateButtons();

@@ -1,5 +1,6 @@
 // Stand-in for the ModernWpfUI package: a header shown above a control, and a placeholder shown in
 // an empty text box.
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -26,10 +27,19 @@ namespace ModernWpf.Controls
         {
             if (d is FrameworkElement element)
             {
-                // The header takes room above the control.
+                // The header takes room above the control, added once the XAML has set all the
+                // control's properties, so a Margin set after the header keeps it.
                 if (e.Property == HeaderProperty && e.OldValue == null && e.NewValue != null)
                 {
-                    element.Margin = new Thickness(element.Margin.Left, element.Margin.Top + HeaderHeight, element.Margin.Right, element.Margin.Bottom);
+                    void AddHeaderRoom(object sender, EventArgs args) => element.Margin = new Thickness(element.Margin.Left, element.Margin.Top + HeaderHeight, element.Margin.Right, element.Margin.Bottom);
+                    if (element.IsInitialized)
+                    {
+                        AddHeaderRoom(element, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        element.Initialized += AddHeaderRoom;
+                    }
                 }
                 element.Loaded -= Element_Loaded;
                 element.Loaded += Element_Loaded;

@@ -11,7 +11,6 @@ namespace ModernWpf.Controls
 {
     public enum NumberBoxSpinButtonPlacementMode
     {
-        Hidden,
         Compact,
         Inline
     }
@@ -55,7 +54,7 @@ namespace ModernWpf.Controls
             TextBox = GetTemplateChild("PART_TextBox") as TextBox;
             if (TextBox != null)
             {
-                TextBox.LostFocus += (sender, e) => CommitText();
+                TextBox.LostKeyboardFocus += (sender, e) => CommitText();
                 TextBox.KeyDown += (sender, e) => { if (e.Key == Key.Enter) CommitText(); };
                 ShowValue();
             }
