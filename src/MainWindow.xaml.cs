@@ -101,10 +101,11 @@ namespace FenleZa
 			};
 
 			IniFile SettingsConfig = new(AppDataURL + "FenleZa/settings.ini");
+			// The timer runs only in the first instance, which then ends every later one.
 			GetOtherFenleZaAppsTimer = new()
 			{
 				Interval = 10,
-				Enabled = true
+				Enabled = false
 			};
 			GetOtherFenleZaAppsTimer.Elapsed += GetOtherFenleZaAppsTimer_Elapsed;
 			if (Process.GetProcessesByName("FenleZa").Length == 1)
@@ -488,7 +489,7 @@ namespace FenleZa
 					// A file with no Type is deleted and skipped.
 					if (String.IsNullOrEmpty(WidgetConfig.Read("Type", "Main")))
 					{
-						File.Delete(AppDataURL + "FenleZa\\Widgets\\widget_" + widgetID + ".ini");
+						File.Delete(WidgetURL);
 						continue;
 					}
 					else

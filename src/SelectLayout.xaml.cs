@@ -90,6 +90,7 @@ namespace FenleZa
 
             CheckAppThemeTimer.Elapsed += CheckAppTheme_Elapsed;
             CheckAppThemeTimer.Start();
+            Closed += (sender, e) => CheckAppThemeTimer.Stop();
 
             LayoutImageFileDialog.FileOk += LayoutImageFileDialog_FileOk;
             LayoutImageFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);

@@ -37,6 +37,7 @@ namespace FenleZa.Utility.Windows
             CheckAppTheme.Interval = 50;
             CheckAppTheme.Elapsed += CheckAppTheme_Elapsed;
             CheckAppTheme.Start();
+            Closed += (sender, e) => CheckAppTheme.Stop();
         }
 
         private void CheckAppTheme_Elapsed(object sender, ElapsedEventArgs e)

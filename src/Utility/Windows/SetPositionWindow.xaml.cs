@@ -58,6 +58,7 @@ namespace FenleZa.Utility.Windows
             CheckAppTheme.Interval = 50;
             CheckAppTheme.Elapsed += CheckAppTheme_Elapsed;
             CheckAppTheme.Start();
+            Closed += (Sender, E) => CheckAppTheme.Stop();
 
             // Must stay last, since every line after it would run only once the dialog closes.
             // Timer ticks are handled by the modal loop while it is open.
