@@ -55,6 +55,18 @@ namespace FenleZa.Utility
             return SystemParameters.WindowGlassColor;
         }
 
+        /// <summary>
+        /// The working area of the screen that holds the window's top-left corner, in the
+        /// device-independent units of Left, Top, Width and Height. Screen counts in pixels, which
+        /// differ from those units when the display is scaled.
+        /// </summary>
+        public static System.Drawing.Rectangle GetWorkingArea(Window Window)
+        {
+            DpiScale Dpi = VisualTreeHelper.GetDpi(Window);
+            System.Drawing.Rectangle Area = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)(Window.Left * Dpi.DpiScaleX), (int)(Window.Top * Dpi.DpiScaleY))).WorkingArea;
+            return new System.Drawing.Rectangle((int)(Area.X / Dpi.DpiScaleX), (int)(Area.Y / Dpi.DpiScaleY), (int)(Area.Width / Dpi.DpiScaleX), (int)(Area.Height / Dpi.DpiScaleY));
+        }
+
         public static ImageSource IconToImageSource(System.Drawing.Icon Icon)
         {
             return Imaging.CreateBitmapSourceFromHIcon(Icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());

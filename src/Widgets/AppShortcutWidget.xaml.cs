@@ -415,6 +415,8 @@ namespace FenleZa.Widgets
         private void AppShortcutWidgetWindow_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
             ButtonAnimationStoryboard.Children.Clear(); 
+            // A leave animation cut short by this one never completes, so its mark is cleared here.
+            MouseLeft = false;
 
             DoubleAnimation widthAnimation = new DoubleAnimation();
             widthAnimation.From = (double)ShortcutImageBorder.Width;
@@ -480,7 +482,7 @@ namespace FenleZa.Widgets
             Storyboard.SetTarget(fontAnimation, AppShortcutNameTextBlock);
             Storyboard.SetTargetProperty(fontAnimation, new PropertyPath(TextBlock.FontSizeProperty));
             // Setting this marks the next completion as the leave animation. The Completed handler
-            // resets it after any animation finishes.
+            // resets it after any animation finishes, and MouseEnter when the pointer comes back.
             MouseLeft = true;
             ButtonAnimationStoryboard.Begin();
         }

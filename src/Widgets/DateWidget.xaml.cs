@@ -27,6 +27,11 @@ namespace FenleZa.Widgets {
         private string AppDataURL = Environment.GetEnvironmentVariable("appdata") + "\\";
         private string DateFormat;
         private System.Timers.Timer UpdateDate = new();
+        /// <summary>
+        /// Set when the window starts closing, which InitializeWidget can do inside the
+        /// constructor.
+        /// </summary>
+        private bool WidgetClosed;
         private System.Windows.Visibility WidgetVisibility;
         private string Separator;
         public string ID { get; set; }
@@ -108,6 +113,8 @@ namespace FenleZa.Widgets {
 
             InitializeComponent();
             InitializeWidget();
+            // A window that InitializeWidget closed starts no timer.
+            if (WidgetClosed) return;
 
             #region UpdateDateWidget
 
@@ -315,6 +322,7 @@ namespace FenleZa.Widgets {
         /// </summary>
         private void DateWidgetWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             UpdateDate.Stop();
+            WidgetClosed = true;
         }
 
         private void OpenTimeAndDateSettings_Click(object sender, RoutedEventArgs e) {

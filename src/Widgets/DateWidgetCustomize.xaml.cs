@@ -129,7 +129,7 @@ namespace FenleZa.Widgets
             // Cleared so the list holds exactly the installed families.
             DateFontFamilyComboBox.Items.Clear();
 
-            InstalledFontCollection installedFonts = new();
+            using InstalledFontCollection installedFonts = new();
             foreach (System.Drawing.FontFamily font in installedFonts.Families)
             {
                 // Each item is drawn in its own font. Content is the WPF FontFamily, whose
@@ -486,8 +486,8 @@ namespace FenleZa.Widgets
             {
                 if (dateWindow.ID == ID)
                 {
-                    System.Windows.Forms.Screen screen = Screen.FromPoint(new System.Drawing.Point((int)dateWindow.Left, (int)dateWindow.Top));
-                    dateWindow.SetPosition((screen.WorkingArea.X + (screen.WorkingArea.Width / 2)) - ((int)dateWindow.Width / 2), (int)dateWindow.Top);
+                    var WorkingArea = MoreUtilities.GetWorkingArea(dateWindow);
+                    dateWindow.SetPosition((WorkingArea.X + (WorkingArea.Width / 2)) - ((int)dateWindow.Width / 2), (int)dateWindow.Top);
                 }
             }
         }
@@ -501,8 +501,8 @@ namespace FenleZa.Widgets
             {
                 if (dateWindow.ID == ID)
                 {
-                    Screen screen = Screen.FromPoint(new System.Drawing.Point((int)dateWindow.Left, (int)dateWindow.Top));
-                    dateWindow.SetPosition((int)dateWindow.Left, (screen.WorkingArea.Y + (screen.WorkingArea.Height / 2)) - ((int)dateWindow.Height / 2));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(dateWindow);
+                    dateWindow.SetPosition((int)dateWindow.Left, (WorkingArea.Y + (WorkingArea.Height / 2)) - ((int)dateWindow.Height / 2));
                 }
             }
         }

@@ -56,6 +56,11 @@ namespace FenleZa.Widgets
         /// </summary>
         private string AppDataURL = Environment.GetEnvironmentVariable("appdata") + "\\";
         private System.Timers.Timer UpdateFinancesValue = new System.Timers.Timer();
+        /// <summary>
+        /// Set when the window starts closing, which InitializeWidget can do inside the
+        /// constructor.
+        /// </summary>
+        private bool WidgetClosed;
         private Visibility WidgetVisibility;
         private bool CanMove = true;
         private string Symbol;
@@ -85,6 +90,8 @@ namespace FenleZa.Widgets
             this.ID = ID;
             InitializeComponent();
             InitializeWidget();
+            // A window that InitializeWidget closed has no Symbol and polls nothing.
+            if (WidgetClosed) return;
 
             UpdateFinancesThread = new Thread(UpdateFinances);
             UpdateFinancesThread.Start();
@@ -254,7 +261,7 @@ namespace FenleZa.Widgets
             {
                 try
                 {
-                    var client = new HttpClient();
+                    using var client = new HttpClient();
                     if (!Symbol.Contains('/'))
                     {
                         // The response is expected to have data.marketPrice, data.fullName and
@@ -425,6 +432,7 @@ namespace FenleZa.Widgets
         {
             // Stops further ticks. A request already posted to the UI thread can still complete.
             UpdateFinancesValue.Stop();
+            WidgetClosed = true;
         }
 
         private void OpenFinancesAndDateSettings_Click(object sender, RoutedEventArgs e)

@@ -638,12 +638,14 @@ namespace FenleZa.Widgets
                 AddSymbolContentDialog.Hide();
                 LoadingContentDialog.ShowAsync();
 
-                HttpClient client = new();
+                using HttpClient client = new();
 
                 // A '/' marks a crypto pair, and anything else is checked as a stock symbol at the
                 // quotes service's /stock endpoint. The reply counts as valid only when it carries
-                // a "data" object, from which "fullName" is read.
-                if (!Symbol.Contains("/")) { dynamic data = JObject.Parse(await client.GetStringAsync(new Uri(ClientConfig.Instance.FinancesApiUrl + @"/stock?symbol=" + Symbol)));
+                // a "data" object, from which "fullName" is read. A reply that can't be had or read
+                // leaves data empty, so the "Symbol isn't valid" dialog below is shown.
+                if (!Symbol.Contains("/")) { dynamic data = new JObject();
+                    try { data = JObject.Parse(await client.GetStringAsync(new Uri(ClientConfig.Instance.FinancesApiUrl + @"/stock?symbol=" + Symbol))); } catch (Exception) { }
 
 
                     if (data["data"] != null)
@@ -701,10 +703,12 @@ namespace FenleZa.Widgets
                         await ErrorContentDialog.ShowAsync();
                     }
                 }
-                else { dynamic data = JsonConvert.DeserializeObject(await client.GetStringAsync(new Uri(ClientConfig.Instance.FinancesApiUrl + @"/crypto?exchange=Binance")));
+                else { dynamic data = new JObject();
+                    try { data = JsonConvert.DeserializeObject(await client.GetStringAsync(new Uri(ClientConfig.Instance.FinancesApiUrl + @"/crypto?exchange=Binance"))); } catch (Exception) { }
 
 
-                    if (data["data"] != null)
+                    // A pair that the exchange list doesn't hold is not valid either.
+                    if (data["data"] != null && ((JArray)data["data"]).Any(cryptoCurrency => Convert.ToString(cryptoCurrency["symbol"]) == Symbol.Replace("/", "")))
                     {
                         foreach (var cryptoCurrency in data["data"])
                         {
@@ -1003,8 +1007,8 @@ namespace FenleZa.Widgets
                     // The screen is chosen by the widget's top-left corner, and its WorkingArea
                     // excludes the taskbar. The math is integer: a working area at X 0 that is
                     // 1920 wide, with a widget 300 wide, gives 0 + 960 - 150 = 810.
-                    var screen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)win.Left, (int)win.Top));
-                    win.SetPosition(screen.WorkingArea.X + (screen.WorkingArea.Width / 2) - ((int)win.Width / 2), (int)win.Top);
+                    var WorkingArea = MoreUtilities.GetWorkingArea(win);
+                    win.SetPosition(WorkingArea.X + (WorkingArea.Width / 2) - ((int)win.Width / 2), (int)win.Top);
                 }
             }
         }
@@ -1015,10 +1019,10 @@ namespace FenleZa.Widgets
             {
                 if (win.ID == ID)
                 {
-                    var screen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)win.Left, (int)win.Top));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(win);
                     // The same on the Y axis: a working area at Y 0 that is 1040 high, with a
                     // widget 150 high, gives 0 + 520 - 75 = 445.
-                    win.SetPosition((int)win.Left, screen.WorkingArea.Y + (screen.WorkingArea.Height / 2) - ((int)win.Height / 2));
+                    win.SetPosition((int)win.Left, WorkingArea.Y + (WorkingArea.Height / 2) - ((int)win.Height / 2));
                 }
             }
         }

@@ -307,7 +307,8 @@ namespace FenleZa.Widgets
                         else
                         {
                             // The two layers are filled with photos 0 and 1, so PhotoIndex ends at
-                            // 2. Border1ToBorder2 is true, so the first tick reveals photo 1.
+                            // 2; a single photo fills both and PhotoIndex ends at 1.
+                            // Border1ToBorder2 is true, so the first tick reveals the second layer.
                             PhotoDelay.Stop();
                             FadeAnimationStoryboard.Stop();
                             NumberOfPhotos = PhotoFilesTemp.Count;
@@ -322,6 +323,7 @@ namespace FenleZa.Widgets
                             image.EndInit();
                             ImageBackgroundBorder1.ImageSource = image;
                             PhotoIndex++;
+                            PhotoIndex %= PhotoFiles.Count;
 
                             var image2 = new BitmapImage();
                             image2.BeginInit();
@@ -504,6 +506,7 @@ namespace FenleZa.Widgets
                 {
                     return;
                 }
+                int FailedPhotos = 0;
                 while (true)
                 {
                     // The index wraps to the start, so the slideshow loops forever.
@@ -525,8 +528,10 @@ namespace FenleZa.Widgets
                         catch
                         {
                             // A file that fails to load is skipped, and the loop tries the next
-                            // one.
+                            // one. When every file has failed, this tick gives up and the next
+                            // one tries again.
                             PhotoIndex++;
+                            if (++FailedPhotos == PhotoFiles.Count) return;
                             continue;
                         }
                         PhotoIndex++;
@@ -549,6 +554,7 @@ namespace FenleZa.Widgets
                         catch
                         {
                             PhotoIndex++;
+                            if (++FailedPhotos == PhotoFiles.Count) return;
                             continue;
                         }
                         break;

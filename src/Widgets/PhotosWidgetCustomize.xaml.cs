@@ -157,7 +157,8 @@ namespace FenleZa.Widgets
             { TransitionDurationNumberBox.IsEnabled = true; }
 
             PhotoTextFontFamilyComboBox.Items.Clear();
-            foreach (System.Drawing.FontFamily UserFont in new InstalledFontCollection().Families)
+            using InstalledFontCollection UserFonts = new InstalledFontCollection();
+            foreach (System.Drawing.FontFamily UserFont in UserFonts.Families)
             {
                 System.Windows.Media.FontFamily FontFamilyMedia = new System.Windows.Media.FontFamily(UserFont.Name);
                 ComboBoxItem ItemToAdd = new ComboBoxItem();
@@ -447,11 +448,11 @@ namespace FenleZa.Widgets
             { 
                 if (_Window.ID == ID) 
                 { 
-                    System.Windows.Forms.Screen DesktopScreen = System.Windows.Forms.Screen.FromPoint(new Point((int)_Window.Left, (int)_Window.Top)); 
+                    var WorkingArea = MoreUtilities.GetWorkingArea(_Window);
                     // Centres on the working area of the monitor that holds the widget's top-left
                     // corner, using integer division. E.g. working area X 0, width 1920, and a
                     // 300-wide widget: 0 + 960 − 150 = 810.
-                    _Window.SetPosition(DesktopScreen.WorkingArea.X + DesktopScreen.WorkingArea.Width / 2 - (int)_Window.Width / 2, (int)_Window.Top); 
+                    _Window.SetPosition(WorkingArea.X + WorkingArea.Width / 2 - (int)_Window.Width / 2, (int)_Window.Top); 
                 } 
             }
         }
@@ -462,10 +463,10 @@ namespace FenleZa.Widgets
             {
                 if (_Window.ID == ID)
                 {
-                    System.Windows.Forms.Screen DesktopScreen = System.Windows.Forms.Screen.FromPoint(new Point((int)_Window.Left, (int)_Window.Top));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(_Window);
                     // Same centring on the Y axis. E.g. working area Y 0, height 1040, and a
                     // 150-high widget: 0 + 520 − 75 = 445.
-                    _Window.SetPosition((int)_Window.Left, DesktopScreen.WorkingArea.Y + DesktopScreen.WorkingArea.Height / 2 - (int)_Window.Height / 2);
+                    _Window.SetPosition((int)_Window.Left, WorkingArea.Y + WorkingArea.Height / 2 - (int)_Window.Height / 2);
                 }
             }
         }

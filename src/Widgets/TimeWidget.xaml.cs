@@ -70,6 +70,11 @@ namespace FenleZa.Widgets
             $"{Environment.GetEnvironmentVariable("appdata")}\\";
         public event PropertyChangedEventHandler PropertyChanged;
         private Timer UpdateClock = new Timer();
+        /// <summary>
+        /// Set when the window starts closing, which InitializeWidget can do inside the
+        /// constructor.
+        /// </summary>
+        private bool WidgetClosed;
         private bool TwelveHourFormat;
         private bool ShowSeconds;
         private bool RemoveZero;
@@ -86,6 +91,8 @@ namespace FenleZa.Widgets
             this.ID = ID;
             InitializeComponent();
             InitializeWidget();
+            // A window that InitializeWidget closed starts no clock.
+            if (WidgetClosed) return;
             UpdateTime();
             // Polling every 100 ms keeps the shown seconds within about a tenth of a second of the
             // clock.
@@ -251,17 +258,19 @@ namespace FenleZa.Widgets
 
         private void UpdateTime()
         {
+            // One reading for every part, so the hour and the minutes come from the same instant.
+            DateTime Now = DateTime.Now;
             if (TwelveHourFormat)
             {
                 // The single-letter format needs the % prefix to be read as a custom specifier.
                 // With RemoveZero, 9:05 shows as "9:05 AM" instead of "09:05 AM".
-                if (RemoveZero) Time = DateTime.Now.ToString("%h") + Separator + DateTime.Now.ToString("mm") + (ShowSeconds ? Separator + DateTime.Now.ToString("ss") : "") + " " + DateTime.Now.ToString("tt");
-                else Time = DateTime.Now.ToString("hh") + Separator + DateTime.Now.ToString("mm") + (ShowSeconds ? Separator + DateTime.Now.ToString("ss") : "") + " " + DateTime.Now.ToString("tt");
+                if (RemoveZero) Time = Now.ToString("%h") + Separator + Now.ToString("mm") + (ShowSeconds ? Separator + Now.ToString("ss") : "") + " " + Now.ToString("tt");
+                else Time = Now.ToString("hh") + Separator + Now.ToString("mm") + (ShowSeconds ? Separator + Now.ToString("ss") : "") + " " + Now.ToString("tt");
             }
             else
             {
-                if (RemoveZero) Time = DateTime.Now.ToString("%H") + Separator + DateTime.Now.ToString("mm") + (ShowSeconds ? Separator + DateTime.Now.ToString("ss") : "");
-                else Time = DateTime.Now.ToString("HH") + Separator + DateTime.Now.ToString("mm") + (ShowSeconds ? Separator + DateTime.Now.ToString("ss") : "");
+                if (RemoveZero) Time = Now.ToString("%H") + Separator + Now.ToString("mm") + (ShowSeconds ? Separator + Now.ToString("ss") : "");
+                else Time = Now.ToString("HH") + Separator + Now.ToString("mm") + (ShowSeconds ? Separator + Now.ToString("ss") : "");
             }
         }
 
@@ -302,6 +311,7 @@ namespace FenleZa.Widgets
         {
             // Stops the ticks so no further updates are made once the window is closing.
             UpdateClock.Stop();
+            WidgetClosed = true;
         }
 
         private void OpenTimeAndDateSettings_Click(object sender, RoutedEventArgs e)
@@ -402,18 +412,18 @@ namespace FenleZa.Widgets
         {
             // The screen is chosen by the window's top-left corner. Example: a working area at X 0
             // with width 1920 and a 300-wide window gives Left = 0 + 960 - 150 = 810.
-            var _Screen = WF.Screen.FromPoint(new Point((int)Left, (int)Top));
-            Left = _Screen.WorkingArea.X + _Screen.WorkingArea.Width / 2 - (this.Width / 2);
+            var WorkingArea = MoreUtilities.GetWorkingArea(this);
+            Left = WorkingArea.X + WorkingArea.Width / 2 - (this.Width / 2);
             IniFile WidgetIni = new IniFile(AppDataURL + "FenleZa\\Widgets\\widget_" + ID + ".ini");
             WidgetIni.Write("Left", TimeWidgetWindow.Left.ToString(), "Main");
         }
 
         private void CenterYMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var _Screen = WF.Screen.FromPoint(new Point((int)Left, (int)Top));
+            var WorkingArea = MoreUtilities.GetWorkingArea(this);
             // Same rule vertically. A working area at Y 0 with height 1040 and a 150-high window
             // gives Top = 520 - 75 = 445.
-            Top = _Screen.WorkingArea.Y + _Screen.WorkingArea.Height / 2 - (this.Height / 2);
+            Top = WorkingArea.Y + WorkingArea.Height / 2 - (this.Height / 2);
             IniFile WidgetIni = new IniFile(AppDataURL + "FenleZa\\Widgets\\widget_" + ID + ".ini");
             WidgetIni.Write("Top", TimeWidgetWindow.Top.ToString(), "Main");
         }

@@ -183,7 +183,8 @@ namespace FenleZa.Widgets
             TimeFontFamilyComboBox.Items.Clear();
             // Fonts come from the GDI+ installed family list. Each item is drawn in its own font
             // so the list previews the typeface.
-            foreach (var fontFamily in new InstalledFontCollection().Families)
+            using InstalledFontCollection installedFonts = new InstalledFontCollection();
+            foreach (var fontFamily in installedFonts.Families)
             {
                 System.Windows.Media.FontFamily family = new System.Windows.Media.FontFamily(fontFamily.Name);
 
@@ -502,10 +503,10 @@ namespace FenleZa.Widgets
                 {
                     // The screen is picked from the widget's top-left corner. The widget is
                     // centred within that monitor's working area, which leaves out the taskbar.
-                    Forms.Screen screen = Forms.Screen.FromPoint(new System.Drawing.Point((int)win.Left, (int)win.Top));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(win);
                     // For example, a working area with Y=0 and Height=1040 and a widget 150 high
                     // gives 0 + 520 - 75 = 445. Integer division drops any half pixel.
-                    win.SetPosition((int)win.Left, screen.WorkingArea.Y + (screen.WorkingArea.Height / 2) - ((int)win.Height / 2));
+                    win.SetPosition((int)win.Left, WorkingArea.Y + (WorkingArea.Height / 2) - ((int)win.Height / 2));
                 }
             }
         }
@@ -517,10 +518,10 @@ namespace FenleZa.Widgets
             {
                 if (win.ID == ID)
                 {
-                    Forms.Screen screen = Forms.Screen.FromPoint(new System.Drawing.Point((int)win.Left, (int)win.Top));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(win);
                     // For example, a working area with X=1920 and Width=1920 and a widget 300 wide
                     // gives 1920 + 960 - 150 = 2730.
-                    win.SetPosition(screen.WorkingArea.X + (screen.WorkingArea.Width / 2) - ((int)win.Width / 2), (int)win.Top);
+                    win.SetPosition(WorkingArea.X + (WorkingArea.Width / 2) - ((int)win.Width / 2), (int)win.Top);
                 }
             }
         }

@@ -66,6 +66,11 @@ namespace FenleZa.Widgets
         public static extern void SetLastError(int dwErrorCode);
         private string AppDataURL = Environment.GetEnvironmentVariable("appdata") + "\\";
         private System.Timers.Timer UpdateWeather = new System.Timers.Timer();
+        /// <summary>
+        /// Set when the window starts closing, which InitializeWidget can do inside the
+        /// constructor.
+        /// </summary>
+        private bool WidgetClosed;
         private bool CanMove = true;
         private string APIKey = Environment.GetEnvironmentVariable("FENLEZA_WEATHER_API_KEY") ?? "YOUR_WEATHER_API_KEY";
         private string City = "Ostrava";
@@ -82,6 +87,8 @@ namespace FenleZa.Widgets
             // XAML, so the calls below must come after it.
             this.InitializeComponent();
             InitializeWidget();
+            // A window that InitializeWidget closed fetches nothing and starts no timer.
+            if (WidgetClosed) return;
             // Loads data once right away, because the timer's first Elapsed only comes after a
             // full interval and the widget would otherwise stay empty for fifteen minutes.
             UpdateWeatherData();
@@ -361,7 +368,7 @@ namespace FenleZa.Widgets
             DescriptionVisible = ini.KeyExists("DescriptionVisible", "Preferences") == true ? (bool.Parse(ini.Read("DescriptionVisible", "Preferences")) == true ? Visibility.Visible : Visibility.Collapsed) : Visibility.Visible;
             CurrentWeatherDescriptionTextBlock.Visibility = DescriptionVisible;
 
-            if ((ini.KeyExists("CityVisible", "Preferences") == true ? (ini.Read("CityVisible", "Preferences") == "True" ? 0 : (byte)Visibility.Collapsed) : 0) != (byte)DescriptionVisible)
+            if ((ini.KeyExists("CityVisible", "Preferences") == true ? (ini.Read("CityVisible", "Preferences") == "True" ? 0 : (byte)Visibility.Collapsed) : 0) != (byte)CityVisible)
             {
                 CityVisible = Visibility.Collapsed;
                 CityVisible = Visibility.Visible;
@@ -617,7 +624,7 @@ namespace FenleZa.Widgets
         {
             try
             {
-                Ping myPing = new Ping();
+                using Ping myPing = new Ping();
                 String host = "8.8.8.8";
                 PingReply reply = myPing.Send(IPAddress.Parse(host));
                 return (reply.Status == IPStatus.Success);
@@ -646,7 +653,7 @@ namespace FenleZa.Widgets
                     // place.
                     try
                     {
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
                         switch (CurrentWeatherType)
                         {
                             case WeatherType.Current:
@@ -814,6 +821,7 @@ namespace FenleZa.Widgets
         {
             // A closed or deleted widget stops polling the weather service.
             UpdateWeather.Stop();
+            WidgetClosed = true;
         }
 
         public void SetPosition(int x, int y)

@@ -278,7 +278,8 @@ namespace FenleZa.Widgets
                 CityFontFamilyComboBox.Items.Clear();
                 WeatherDescriptionFontFamilyComboBox.Items.Clear();
                 TimeFontFamilyComboBox.Items.Clear();
-                foreach (System.Drawing.FontFamily font in new InstalledFontCollection().Families)
+                using InstalledFontCollection installedFonts = new InstalledFontCollection();
+                foreach (System.Drawing.FontFamily font in installedFonts.Families)
                 {
                     // Each item's Content is a FontFamily, so the font-family handlers store
                     // Content.ToString(), the family name. Later loads select the item whose text
@@ -635,11 +636,11 @@ namespace FenleZa.Widgets
             {
                 if (win.ID == ID)
                 {
-                    System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)win.Left, (int)win.Top));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(win);
                     // The screen is the one containing the widget's top-left corner, and integer
                     // division is used. For example, a work area at X 0 with width 1920 and a
                     // widget 300 wide give 0 + 960 - 150 = 810. The top is left unchanged.
-                    win.SetPosition(screen.WorkingArea.X + ((screen.WorkingArea.Width / 2) - ((int)win.Width / 2)), (int)win.Top);
+                    win.SetPosition(WorkingArea.X + ((WorkingArea.Width / 2) - ((int)win.Width / 2)), (int)win.Top);
                 }
             }
         }
@@ -652,10 +653,10 @@ namespace FenleZa.Widgets
             {
                 if (win.ID == ID)
                 {
-                    System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)win.Left, (int)win.Top));
+                    var WorkingArea = MoreUtilities.GetWorkingArea(win);
                     // Same rule on the vertical axis. A work area at Y 0 with height 1040 and a
                     // widget 150 high give 0 + 520 - 75 = 445. The left edge is left unchanged.
-                    win.SetPosition((int)win.Left, screen.WorkingArea.Y + ((screen.WorkingArea.Height / 2) - ((int)win.Height / 2)));
+                    win.SetPosition((int)win.Left, WorkingArea.Y + ((WorkingArea.Height / 2) - ((int)win.Height / 2)));
                 }
             }
         }
@@ -760,7 +761,7 @@ namespace FenleZa.Widgets
                 if (CanSetValues)
                 {
                     bool Error = false;
-                    HttpClient httpClient = new HttpClient();
+                    using HttpClient httpClient = new HttpClient();
 
                     LoadingContentDialog.ShowAsync();
 

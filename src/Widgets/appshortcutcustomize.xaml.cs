@@ -169,7 +169,7 @@ namespace FenleZa.Widgets
             // font. Content is a FontFamily, whose ToString gives the family name that is saved
             // and matched later.
             AppShortcutFontFamilyComboBox.Items.Clear();
-            InstalledFontCollection installedFontCollection = new InstalledFontCollection();
+            using InstalledFontCollection installedFontCollection = new InstalledFontCollection();
             var fontFamilies = installedFontCollection.Families;
             foreach (System.Drawing.FontFamily ff in fontFamilies)
             {
@@ -627,8 +627,8 @@ namespace FenleZa.Widgets
 					// The monitor is chosen from the widget's top-left corner, and the widget is
 					// centred within that monitor's working area. With integer halves, a working
 					// area at X 0 and 1920 wide with a 300-wide widget gives 0 + 960 - 150 = 810.
-					var Screen = System.Windows.Forms.Screen.FromPoint(new Point((int)Win.Left, (int)Win.Top));
-					Win.SetPosition(Screen.WorkingArea.X + Screen.WorkingArea.Width / 2 - (int)Win.Width / 2, (int)Win.Top);
+					var WorkingArea = MoreUtilities.GetWorkingArea(Win);
+					Win.SetPosition(WorkingArea.X + WorkingArea.Width / 2 - (int)Win.Width / 2, (int)Win.Top);
 				}
 			}
 		}
@@ -642,8 +642,8 @@ namespace FenleZa.Widgets
 					// Same as the horizontal case, using the working area's Y and Height. A
 					// working area at Y 0 and 1040 high with a 150-high widget gives 520 - 75 =
 					// 445.
-					var Screen = System.Windows.Forms.Screen.FromPoint(new Point((int)Win.Left, (int)Win.Top));
-					Win.SetPosition((int)Win.Left, Screen.WorkingArea.Y + Screen.WorkingArea.Height / 2 - (int)Win.Height / 2);
+					var WorkingArea = MoreUtilities.GetWorkingArea(Win);
+					Win.SetPosition((int)Win.Left, WorkingArea.Y + WorkingArea.Height / 2 - (int)Win.Height / 2);
 				}
 			}
 		}
