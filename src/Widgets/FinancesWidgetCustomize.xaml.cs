@@ -739,8 +739,6 @@ namespace FenleZa.Widgets
                                 }
                             }
                         }
-
-                        LoadingContentDialog.Hide();
                     }
                     else
                     {
