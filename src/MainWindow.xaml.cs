@@ -1057,8 +1057,8 @@ namespace FenleZa
 					// The copy is shifted 100 px right and down from the source, e.g. Left 10
 					// becomes 110. Left and Top must be whole numbers here. A stored value such as
 					// "10.5" makes Convert.ToInt32 throw, and the error window is shown.
-					WidgetConfigNew.Write("Left", (int.Parse("100") + (Convert.ToInt32(WidgetConfigNew.Read("Left", "Main")))).ToString(), "Main");
-					WidgetConfigNew.Write("Top", (int.Parse("100") + (Convert.ToInt32(WidgetConfigNew.Read("Top", "Main")))).ToString(), "Main");
+					WidgetConfigNew.Write("Left", (100 + (Convert.ToInt32(WidgetConfigNew.Read("Left", "Main")))).ToString(), "Main");
+					WidgetConfigNew.Write("Top", (100 + (Convert.ToInt32(WidgetConfigNew.Read("Top", "Main")))).ToString(), "Main");
 					switch (Convert.ToInt64(WidgetConfigNew.Read("Type", "Main")))
 					{
 						case 0:

@@ -504,12 +504,12 @@ namespace FenleZa.Widgets
         private void AppShortcutWidgetWindow_Loaded(object sender, RoutedEventArgs e)
         {
             var hwnd = new WindowInteropHelper(this);
-            // GWL_EXSTYLE (-20) is read, WS_EX_TOOLWINDOW (0x80) is OR-ed in and the result is
+            // GWL_EXSTYLE is read, WS_EX_TOOLWINDOW is OR-ed in and the result is
             // written back. A tool window is left out of the Alt+Tab switcher. This runs on Loaded
             // because the window handle does not exist before then.
-            var exstyle = (int)GetWindowLong(hwnd.Handle, -20);
-            exstyle |= 0x80;
-            SetWindowLong(hwnd.Handle, -20, (IntPtr)exstyle);
+            var exstyle = (int)GetWindowLong(hwnd.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
+            exstyle |= (int)ExtendedWindowStyles.WS_EX_TOOLWINDOW;
+            SetWindowLong(hwnd.Handle, (int)GetWindowLongFields.GWL_EXSTYLE, (IntPtr)exstyle);
         }
 
         [Flags]

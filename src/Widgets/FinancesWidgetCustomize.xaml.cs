@@ -117,7 +117,7 @@ namespace FenleZa.Widgets
             {
                 CaptionHeight = 20,
                 ResizeBorderThickness = new Thickness(5),
-                CornerRadius = new CornerRadius(000),
+                CornerRadius = new CornerRadius(0),
                 GlassFrameThickness = new Thickness(-1),
                 UseAeroCaptionButtons = true
             });
@@ -337,7 +337,7 @@ namespace FenleZa.Widgets
                     {
                         CaptionHeight = 20,
                         ResizeBorderThickness = new Thickness(5),
-                        CornerRadius = new CornerRadius(000),
+                        CornerRadius = new CornerRadius(0),
                         GlassFrameThickness = new Thickness(-1),
                         UseAeroCaptionButtons = true
                     });

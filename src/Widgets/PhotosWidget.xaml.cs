@@ -623,8 +623,7 @@ namespace FenleZa.Widgets
         private void PhotosWidgetWindow_Loaded(object sender, RoutedEventArgs e)
         {
             var helper = new System.Windows.Interop.WindowInteropHelper(this);
-            // -20 is the same index as GetWindowLongFields.GWL_EXSTYLE.
-            int exStyle = (int)GetWindowLong(helper.Handle, -20);
+            int exStyle = (int)GetWindowLong(helper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
 
             // WS_EX_TOOLWINDOW keeps the widget out of the taskbar and Alt+Tab. This runs in
             // Loaded because the window handle exists only once the window has been created.

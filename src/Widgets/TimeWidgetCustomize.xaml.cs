@@ -35,7 +35,7 @@ namespace FenleZa.Widgets
         /// Holds the enum's zero value until InitializeTheme records the real theme after the first
         /// render. Ticks before that compare against the zero value.
         /// </summary>
-        ApplicationTheme LastAppTheme = 0;
+        ApplicationTheme LastAppTheme = ApplicationTheme.Light;
         Timer CheckAppTheme = null;
 
         Brush _BlackWhiteBackground;

@@ -91,9 +91,9 @@ namespace FenleZa.Utility.Windows {
                     WindowChrome.SetWindowChrome(this, new WindowChrome
                     {
                         CaptionHeight = 20,
-                        ResizeBorderThickness = new Thickness(0 + 5),
-                        CornerRadius = new CornerRadius(0 + 0),
-                        GlassFrameThickness = new Thickness(0 - 1),
+                        ResizeBorderThickness = new Thickness(5),
+                        CornerRadius = new CornerRadius(0),
+                        GlassFrameThickness = new Thickness(-1),
                         UseAeroCaptionButtons = true
                     });
                 }
@@ -134,9 +134,9 @@ namespace FenleZa.Utility.Windows {
             WindowChrome.SetWindowChrome(this, new WindowChrome
             {
                 CaptionHeight = 20,
-                ResizeBorderThickness = new Thickness(0 + 5),
-                CornerRadius = new CornerRadius(0 + 0),
-                GlassFrameThickness = new Thickness(0 - 1),
+                ResizeBorderThickness = new Thickness(5),
+                CornerRadius = new CornerRadius(0),
+                GlassFrameThickness = new Thickness(-1),
                 UseAeroCaptionButtons = true
             });
 
