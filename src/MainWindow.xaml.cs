@@ -31,7 +31,6 @@ using Timer = System.Timers.Timer;
 using System.Windows.Input;
 using System.Windows.Shell;
 using System.Threading;
-using FenleZa.Widgets;
 using WindowsTheme = MicaWPF.WindowsTheme;
 
 namespace FenleZa

@@ -134,7 +134,7 @@ namespace FenleZa
             {
                 // Alpha 30 of 255 gives a grey at about 12% opacity, so the Mica backdrop shows
                 // through in dark mode.
-                BlackWhiteBackground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(30, 145, 145, 145)); ;
+                BlackWhiteBackground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(30, 145, 145, 145));
                 LastAppTheme = ApplicationTheme.Dark;
 
                 MainPanelShadowEffect.Opacity = 0.50;
@@ -229,7 +229,7 @@ namespace FenleZa
                     }
                     else
                     {
-                        BlackWhiteBackground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(30, 145, 145, 145)); ;
+                        BlackWhiteBackground = new SolidColorBrush(System.Windows.Media.Color.FromArgb(30, 145, 145, 145));
                         LastAppTheme = ApplicationTheme.Dark;
 
                         MainPanelShadowEffect.Opacity = 0.50;
@@ -355,32 +355,32 @@ namespace FenleZa
 
                 // Open widgets are reinitialized while the widget folder is empty, before the
                 // layout's files are copied in.
-                List<TimeWidget> TimeWidgetsList = Application.Current.Windows.OfType<TimeWidget>().ToList(); ;
+                List<TimeWidget> TimeWidgetsList = Application.Current.Windows.OfType<TimeWidget>().ToList();
                 foreach (TimeWidget timeWidget in TimeWidgetsList)
                 {
                     timeWidget.InitializeWidget();
                 }
-                List<DateWidget> DateWidgetsList = Application.Current.Windows.OfType<DateWidget>().ToList(); ;
+                List<DateWidget> DateWidgetsList = Application.Current.Windows.OfType<DateWidget>().ToList();
                 foreach (DateWidget dateWidget in DateWidgetsList)
                 {
                     dateWidget.InitializeWidget();
                 }
-                List<PhotosWidget> PhotosWidgetsList = Application.Current.Windows.OfType<PhotosWidget>().ToList(); ;
+                List<PhotosWidget> PhotosWidgetsList = Application.Current.Windows.OfType<PhotosWidget>().ToList();
                 foreach (PhotosWidget photosWidget in PhotosWidgetsList)
                 {
                     photosWidget.InitializeWidget();
                 }
-                List<AppShortcutWidget> AppShortcutWidgetsList = Application.Current.Windows.OfType<AppShortcutWidget>().ToList(); ;
+                List<AppShortcutWidget> AppShortcutWidgetsList = Application.Current.Windows.OfType<AppShortcutWidget>().ToList();
                 foreach (AppShortcutWidget appShortcutWidget in AppShortcutWidgetsList)
                 {
                     appShortcutWidget.InitializeWidget();
                 }
-                List<FinancesWidget> FinancesWidgetsList = Application.Current.Windows.OfType<FinancesWidget>().ToList(); ;
+                List<FinancesWidget> FinancesWidgetsList = Application.Current.Windows.OfType<FinancesWidget>().ToList();
                 foreach (FinancesWidget financesWidget in FinancesWidgetsList)
                 {
                     financesWidget.InitializeWidget();
                 }
-                List<WeatherWidget> WeatherWidgetsList = Application.Current.Windows.OfType<WeatherWidget>().ToList(); ;
+                List<WeatherWidget> WeatherWidgetsList = Application.Current.Windows.OfType<WeatherWidget>().ToList();
                 foreach (WeatherWidget weatherWidget in WeatherWidgetsList)
                 {
                     weatherWidget.InitializeWidget();

@@ -317,10 +317,10 @@ namespace FenleZa.Widgets
                     ButtonAnimationStoryboard.Children.Clear();
 
                     DoubleAnimation widthAnimation = new DoubleAnimation();
-                    widthAnimation.From = (double)ShortcutImageBorder.Width;
+                    widthAnimation.From = ShortcutImageBorder.Width;
                     // Press shrinks the icon by 1/12 of its configured size, for example 70 →
                     // 64.17, and the font by 1/12, for example 48 → 44.
-                    widthAnimation.To = (double)DefaultIconSize - DefaultIconSize / 12;
+                    widthAnimation.To = DefaultIconSize - DefaultIconSize / 12;
                     widthAnimation.AccelerationRatio = 0.3;
                     widthAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
                     ButtonAnimationStoryboard.Children.Add(widthAnimation);
@@ -328,8 +328,8 @@ namespace FenleZa.Widgets
                     Storyboard.SetTargetProperty(widthAnimation, new PropertyPath(WidthProperty));
 
                     DoubleAnimation heightAnimation = new DoubleAnimation();
-                    heightAnimation.From = (double)ShortcutImageBorder.Height;
-                    heightAnimation.To = (double)DefaultIconSize - DefaultIconSize / 12;
+                    heightAnimation.From = ShortcutImageBorder.Height;
+                    heightAnimation.To = DefaultIconSize - DefaultIconSize / 12;
                     heightAnimation.AccelerationRatio = 0.3;
                     heightAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
                     ButtonAnimationStoryboard.Children.Add(heightAnimation);
@@ -337,8 +337,8 @@ namespace FenleZa.Widgets
                     Storyboard.SetTargetProperty(heightAnimation, new PropertyPath(HeightProperty));
 
                     DoubleAnimation fontAnimation = new DoubleAnimation();
-                    fontAnimation.From = (double)AppShortcutNameTextBlock.FontSize;
-                    fontAnimation.To = (double)DefaultFontSize - DefaultFontSize / 12;
+                    fontAnimation.From = AppShortcutNameTextBlock.FontSize;
+                    fontAnimation.To = DefaultFontSize - DefaultFontSize / 12;
                     fontAnimation.AccelerationRatio = 0.3;
                     fontAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
                     ButtonAnimationStoryboard.Children.Add(fontAnimation);
@@ -383,8 +383,8 @@ namespace FenleZa.Widgets
             ButtonAnimationStoryboard.Children.Clear();
 
             DoubleAnimation widthAnimation = new DoubleAnimation();
-            widthAnimation.From = (double)ShortcutImageBorder.Width;
-            widthAnimation.To = (double)DefaultIconSize + DefaultIconSize / 15;
+            widthAnimation.From = ShortcutImageBorder.Width;
+            widthAnimation.To = DefaultIconSize + DefaultIconSize / 15;
             widthAnimation.AccelerationRatio = 0.3;
             widthAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(widthAnimation);
@@ -392,8 +392,8 @@ namespace FenleZa.Widgets
             Storyboard.SetTargetProperty(widthAnimation, new PropertyPath(WidthProperty));
 
             DoubleAnimation heightAnimation = new DoubleAnimation();
-            heightAnimation.From = (double)ShortcutImageBorder.Height;
-            heightAnimation.To = (double)DefaultIconSize + DefaultIconSize / 15;
+            heightAnimation.From = ShortcutImageBorder.Height;
+            heightAnimation.To = DefaultIconSize + DefaultIconSize / 15;
             heightAnimation.AccelerationRatio = 0.3;
             heightAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(heightAnimation);
@@ -401,8 +401,8 @@ namespace FenleZa.Widgets
             Storyboard.SetTargetProperty(heightAnimation, new PropertyPath(HeightProperty));
 
             DoubleAnimation fontAnimation = new DoubleAnimation();
-            fontAnimation.From = (double)AppShortcutNameTextBlock.FontSize;
-            fontAnimation.To = (double)DefaultFontSize + DefaultFontSize / 15;
+            fontAnimation.From = AppShortcutNameTextBlock.FontSize;
+            fontAnimation.To = DefaultFontSize + DefaultFontSize / 15;
             fontAnimation.AccelerationRatio = 0.3;
             fontAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(fontAnimation);
@@ -419,11 +419,11 @@ namespace FenleZa.Widgets
             MouseLeft = false;
 
             DoubleAnimation widthAnimation = new DoubleAnimation();
-            widthAnimation.From = (double)ShortcutImageBorder.Width;
+            widthAnimation.From = ShortcutImageBorder.Width;
             // Hover grows the icon by 1/15, for example 70 → 74.67, and the font, for example 48 →
             // 51.2. Each animation starts from the current value, so an interrupted animation
             // continues smoothly.
-            widthAnimation.To = (double)DefaultIconSize + DefaultIconSize / 15;
+            widthAnimation.To = DefaultIconSize + DefaultIconSize / 15;
             widthAnimation.AccelerationRatio = 0.5;
             widthAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(widthAnimation);
@@ -431,8 +431,8 @@ namespace FenleZa.Widgets
             Storyboard.SetTargetProperty(widthAnimation, new PropertyPath(WidthProperty));
 
             DoubleAnimation heightAnimation = new DoubleAnimation();
-            heightAnimation.From = (double)ShortcutImageBorder.Height;
-            heightAnimation.To = (double)DefaultIconSize + DefaultIconSize / 15;
+            heightAnimation.From = ShortcutImageBorder.Height;
+            heightAnimation.To = DefaultIconSize + DefaultIconSize / 15;
             heightAnimation.AccelerationRatio = 0.5;
             heightAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(heightAnimation);
@@ -440,8 +440,8 @@ namespace FenleZa.Widgets
             Storyboard.SetTargetProperty(heightAnimation, new PropertyPath(HeightProperty));
 
             DoubleAnimation fontAnimation = new DoubleAnimation();
-            fontAnimation.From = (double)AppShortcutNameTextBlock.FontSize;
-            fontAnimation.To = (double)DefaultFontSize + DefaultFontSize / 15;
+            fontAnimation.From = AppShortcutNameTextBlock.FontSize;
+            fontAnimation.To = DefaultFontSize + DefaultFontSize / 15;
             fontAnimation.AccelerationRatio = 0.3;
             fontAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(fontAnimation);
@@ -455,9 +455,9 @@ namespace FenleZa.Widgets
             ButtonAnimationStoryboard.Children.Clear();
 
             DoubleAnimation widthAnimation = new DoubleAnimation();
-            widthAnimation.From = (double)ShortcutImageBorder.Width;
+            widthAnimation.From = ShortcutImageBorder.Width;
             // Leave animates back to the sizes captured from the settings.
-            widthAnimation.To = (double)DefaultIconSize;
+            widthAnimation.To = DefaultIconSize;
             widthAnimation.AccelerationRatio = 0.5;
             widthAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(widthAnimation);
@@ -465,8 +465,8 @@ namespace FenleZa.Widgets
             Storyboard.SetTargetProperty(widthAnimation, new PropertyPath(WidthProperty));
 
             DoubleAnimation heightAnimation = new DoubleAnimation();
-            heightAnimation.From = (double)ShortcutImageBorder.Height;
-            heightAnimation.To = (double)DefaultIconSize;
+            heightAnimation.From = ShortcutImageBorder.Height;
+            heightAnimation.To = DefaultIconSize;
             heightAnimation.AccelerationRatio = 0.5;
             heightAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(heightAnimation);
@@ -474,8 +474,8 @@ namespace FenleZa.Widgets
             Storyboard.SetTargetProperty(heightAnimation, new PropertyPath(HeightProperty));
 
             DoubleAnimation fontAnimation = new DoubleAnimation();
-            fontAnimation.From = (double)AppShortcutNameTextBlock.FontSize;
-            fontAnimation.To = (double)DefaultFontSize;
+            fontAnimation.From = AppShortcutNameTextBlock.FontSize;
+            fontAnimation.To = DefaultFontSize;
             fontAnimation.AccelerationRatio = 0.3;
             fontAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1d));
             ButtonAnimationStoryboard.Children.Add(fontAnimation);
@@ -492,8 +492,8 @@ namespace FenleZa.Widgets
         /// </summary>
         public void SetPosition(int x, int y)
         {
-            this.Left = (double)x;
-            this.Top = (double)y;
+            this.Left = x;
+            this.Top = y;
 
             IniFile widgetIni = new IniFile(AppDataURL + @"FenleZa\Widgets\widget_" + ID + ".ini");
             widgetIni.Write("Left", AppShortcutWidgetWindow.Left.ToString(), "Main");

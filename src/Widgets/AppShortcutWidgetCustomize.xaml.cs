@@ -455,7 +455,6 @@ namespace FenleZa.Widgets
             {
 				if (sender.Value < sender.Minimum || double.IsNaN(sender.Value)) sender.Value = sender.Minimum;
 				if (sender.Value.ToString().Contains(',')) sender.Value = double.Parse(sender.Value.ToString().Split(',')[0]);
-				if (sender.Value.ToString().Contains(',')) sender.Value = double.Parse(sender.Value.ToString().Split(',')[0]);
 
 				var Ini = new IniFile(AppDataURL + "FenleZa\\Widgets\\widget_" + ID + ".ini");
 				Ini.Write("CornerRadius", BgCornerRadiusNumberBox.Value.ToString(), "Appearance");

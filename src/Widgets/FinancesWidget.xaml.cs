@@ -28,7 +28,6 @@ using MessageBox = System.Windows.MessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using Timer = System.Timers.Timer;
-using TabControl = System.Windows.Controls.Control;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Size = System.Drawing.Size;
@@ -151,7 +150,7 @@ namespace FenleZa.Widgets
                     CanMove = bool.Parse(WidgetFile.KeyExists("CanMove", "Main") ? WidgetFile.Read("CanMove", "Main") : "true");
 
                     // Needed to reload blurring
-                    if ((byte)(WidgetFile.KeyExists("Visible", "Main") ? WidgetFile.Read("Visible", "Main") == "True" ? Visibility.Visible : Visibility.Hidden : Visibility.Visible) != (byte)WidgetVisibility)
+                    if ((WidgetFile.KeyExists("Visible", "Main") ? WidgetFile.Read("Visible", "Main") == "True" ? Visibility.Visible : Visibility.Hidden : Visibility.Visible) != WidgetVisibility)
                     {
                         this.Visibility = Visibility.Hidden;
                         this.Visibility = Visibility.Visible;
@@ -194,12 +193,12 @@ namespace FenleZa.Widgets
 
                     // The colour strings go through ColorConverter, for example "#78000000". The
                     // default here, alpha 120 on black, matches the XAML border.
-                    BackgroundBorder.Background = WidgetFile.KeyExists("Background", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("Background", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)120, (byte)0, (byte)0, (byte)0));
+                    BackgroundBorder.Background = WidgetFile.KeyExists("Background", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("Background", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb(120, 0, 0, 0));
                     BackgroundBorder.CornerRadius = new CornerRadius(MoreUtilities.GetNumberFromIni("CornerRadius", "Appearance", 25, 0, WidgetFile));
 
 
 
-                    ValueTextBlock.Foreground = WidgetFile.KeyExists("FinancesValueForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesValueForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)255, (byte)255, (byte)255));
+                    ValueTextBlock.Foreground = WidgetFile.KeyExists("FinancesValueForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesValueForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255));
                     ValueTextBlock.FontFamily = new System.Windows.Media.FontFamily(WidgetFile.KeyExists("FinancesValueFont", "Appearance") ? WidgetFile.Read("FinancesValueFont", "Appearance") : "Segoe UI Variable Display");
                     ValueTextBlock.FontStyle = MoreUtilities.GetFontStyle(WidgetFile.KeyExists("FinancesValueFontStyle", "Appearance") ? WidgetFile.Read("FinancesValueFontStyle", "Appearance") : "Normal");
                     ValueTextBlock.FontWeight = MoreUtilities.GetFontWeight(WidgetFile.KeyExists("FinancesValueFontWeight", "Appearance") ? WidgetFile.Read("FinancesValueFontWeight", "Appearance") : "Bold");
@@ -208,20 +207,20 @@ namespace FenleZa.Widgets
                     ValueTextBlock.FontSize = MoreUtilities.GetNumberFromIni("FinancesValueFontSize", "Appearance", 24, WidgetFile) == 0 ? 24 : MoreUtilities.GetNumberFromIni("FinancesValueFontSize", "Appearance", 24, WidgetFile);
 
 
-                    DifferenceTextBlock.Foreground = WidgetFile.KeyExists("FinancesDifferenceForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesDifferenceForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)195, (byte)195, (byte)195));
+                    DifferenceTextBlock.Foreground = WidgetFile.KeyExists("FinancesDifferenceForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesDifferenceForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 195, 195, 195));
                     DifferenceTextBlock.FontFamily = new System.Windows.Media.FontFamily(WidgetFile.KeyExists("FinancesDifferenceFont", "Appearance") ? WidgetFile.Read("FinancesDifferenceFont", "Appearance") : "Segoe UI Variable Display");
                     DifferenceTextBlock.FontStyle = MoreUtilities.GetFontStyle(WidgetFile.KeyExists("FinancesDifferenceFontStyle", "Appearance") ? WidgetFile.Read("FinancesDifferenceFontStyle", "Appearance") : "Normal");
                     DifferenceTextBlock.FontWeight = MoreUtilities.GetFontWeight(WidgetFile.KeyExists("FinancesDifferenceFontWeight", "Appearance") ? WidgetFile.Read("FinancesDifferenceFontWeight", "Appearance") : "Light");
                     DifferenceTextBlock.FontSize = MoreUtilities.GetNumberFromIni("FinancesDifferenceFontSize", "Appearance", 18, WidgetFile) == 0 ? 18 : MoreUtilities.GetNumberFromIni("FinancesDifferenceFontSize", "Appearance", 18, WidgetFile);
 
 
-                    NameTextBlock.Foreground = WidgetFile.KeyExists("FinancesNameForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesNameForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)195, (byte)195, (byte)195));
+                    NameTextBlock.Foreground = WidgetFile.KeyExists("FinancesNameForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesNameForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 195, 195, 195));
                     NameTextBlock.FontFamily = new System.Windows.Media.FontFamily(WidgetFile.KeyExists("FinancesNameFont", "Appearance") ? WidgetFile.Read("FinancesNameFont", "Appearance") : "Segoe UI Variable Display");
                     NameTextBlock.FontStyle = MoreUtilities.GetFontStyle(WidgetFile.KeyExists("FinancesNameFontStyle", "Appearance") ? WidgetFile.Read("FinancesNameFontStyle", "Appearance") : "Normal");
                     NameTextBlock.FontWeight = MoreUtilities.GetFontWeight(WidgetFile.KeyExists("FinancesNameFontWeight", "Appearance") ? WidgetFile.Read("FinancesNameFontWeight", "Appearance") : "Light");
                     NameTextBlock.FontSize = MoreUtilities.GetNumberFromIni("FinancesNameFontSize", "Appearance", 18, WidgetFile) == 0 ? 18 : MoreUtilities.GetNumberFromIni("FinancesNameFontSize", "Appearance", 18, WidgetFile);
 
-                    ShortNameTextBlock.Foreground = WidgetFile.KeyExists("FinancesShortNameForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesShortNameForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)255, (byte)255, (byte)255));
+                    ShortNameTextBlock.Foreground = WidgetFile.KeyExists("FinancesShortNameForeground", "Appearance") ? new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(WidgetFile.Read("FinancesShortNameForeground", "Appearance"))) : new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255));
                     ShortNameTextBlock.FontFamily = new System.Windows.Media.FontFamily(WidgetFile.KeyExists("FinancesShortNameFont", "Appearance") ? WidgetFile.Read("FinancesShortNameFont", "Appearance") : "Segoe UI Variable Display");
                     ShortNameTextBlock.FontStyle = MoreUtilities.GetFontStyle(WidgetFile.KeyExists("FinancesShortNameFontStyle", "Appearance") ? WidgetFile.Read("FinancesShortNameFontStyle", "Appearance") : "Normal");
                     ShortNameTextBlock.FontWeight = MoreUtilities.GetFontWeight(WidgetFile.KeyExists("FinancesShortNameFontWeight", "Appearance") ? WidgetFile.Read("FinancesShortNameFontWeight", "Appearance") : "Bold");

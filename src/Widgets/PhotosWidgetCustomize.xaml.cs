@@ -24,7 +24,7 @@ namespace FenleZa.Widgets
 {
     public partial class PhotosWidgetCustomize : INotifyPropertyChanged
     {
-        public new event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         protected void OnPropertyChanged(string propertyName)
         { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)); }
 
@@ -44,7 +44,7 @@ namespace FenleZa.Widgets
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so the handler passes
             // its work to the Dispatcher. At 50 ms, the app settings file is reread about 20 times
             // a second.
-            CheckAppTheme = new Timer { Interval = 50D };
+            CheckAppTheme = new Timer { Interval = 50 };
             CheckAppTheme.Elapsed += CheckAppTheme_Elapsed;
             CheckAppTheme.Start();
             PhotosFolderBrowserDialog.ShowNewFolderButton = false;
@@ -110,10 +110,10 @@ namespace FenleZa.Widgets
             // CaptionHeight 20 makes the top 20 pixels act as a draggable title bar.
             WindowChrome.SetWindowChrome(this, new WindowChrome
             {
-                CaptionHeight = 20D,
-                ResizeBorderThickness = new Thickness(5D),
-                CornerRadius = new CornerRadius(0D),
-                GlassFrameThickness = new Thickness(-1D),
+                CaptionHeight = 20,
+                ResizeBorderThickness = new Thickness(5),
+                CornerRadius = new CornerRadius(0),
+                GlassFrameThickness = new Thickness(-1),
                 UseAeroCaptionButtons = true
             });
         }
@@ -561,10 +561,10 @@ namespace FenleZa.Widgets
 
                     WindowChrome.SetWindowChrome(this, new WindowChrome
                     {
-                        CaptionHeight = 20D,
-                        ResizeBorderThickness = new Thickness(5D),
-                        CornerRadius = new CornerRadius(0D),
-                        GlassFrameThickness = new Thickness(-1D),
+                        CaptionHeight = 20,
+                        ResizeBorderThickness = new Thickness(5),
+                        CornerRadius = new CornerRadius(0),
+                        GlassFrameThickness = new Thickness(-1),
                         UseAeroCaptionButtons = true
                     });
                 }

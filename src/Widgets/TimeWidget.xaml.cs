@@ -15,9 +15,6 @@ using System.Windows.Media;
 
 using System.Diagnostics;
 using System.CodeDom;
-using System.ComponentModel;
-using System.Windows;
-using System.Windows.Input;
 using WF = System.Windows.Forms;
 using Point = System.Drawing.Point;
 

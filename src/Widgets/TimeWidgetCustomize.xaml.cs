@@ -70,7 +70,7 @@ namespace FenleZa.Widgets
             CheckAppTheme = new Timer();
             // Polls every 50 ms. Each tick re-reads settings.ini for BetterTouchSupport and the
             // accent colour setting, and checks whether the theme has changed.
-            CheckAppTheme.Interval = 50d;
+            CheckAppTheme.Interval = 50;
             CheckAppTheme.Elapsed += CheckAppTheme_Elapsed;
             CheckAppTheme.Start();
         }
@@ -282,7 +282,7 @@ namespace FenleZa.Widgets
                 {
                     ThemeManager.Current.AccentColor = MoreUtilities.GetSystemAccentColor();
                 }
-            }), System.Array.Empty<object>());
+            }));
         }
 
         // Events

@@ -37,7 +37,7 @@ using System.Windows.Media.Animation;
 
 namespace FenleZa.Widgets
 {
-    public partial class WeatherWidget : Window, INotifyPropertyChanged, IComponentConnector
+    public partial class WeatherWidget : Window, INotifyPropertyChanged
     {
         private Visibility WidgetVisibility;
         private int TempUnit;
@@ -855,7 +855,7 @@ namespace FenleZa.Widgets
             // 32-bit user32 exports SetWindowLong only.
             if (IntPtr.Size == 4)
             {
-                result = IntSetWindowLong(hWnd, nIndex, unchecked((int)(long)dwNewLong));
+                result = IntSetWindowLong(hWnd, nIndex, unchecked((int)dwNewLong));
                 error = Marshal.GetLastWin32Error();
             }
             else
