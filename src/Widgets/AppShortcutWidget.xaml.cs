@@ -233,8 +233,8 @@ namespace FenleZa.Widgets
                         // computed from this value.
                         DefaultIconSize = ShortcutImageBorder.Width;
                         // A missing key gives 48, while an explicit 0 gives 45.
-                        int appshcnamem = MoreUtilities.GetNumberFromIni("AppShortcutNameFontSize", "Appearance", 48, widgetIni);
-                        AppShortcutNameTextBlock.FontSize = appshcnamem == 0 ? 45 : appshcnamem;
+                        int nameFontSize = MoreUtilities.GetNumberFromIni("AppShortcutNameFontSize", "Appearance", 48, widgetIni);
+                        AppShortcutNameTextBlock.FontSize = nameFontSize == 0 ? 45 : nameFontSize;
                         // The colour string goes through ColorConverter, for example "#78000000".
                         // The default ARGB(120, 0, 0, 0) is the same colour as the XAML's
                         // #78000000 (0x78 = 120).
@@ -503,13 +503,13 @@ namespace FenleZa.Widgets
 
         private void AppShortcutWidgetWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            var hwnd = new WindowInteropHelper(this);
+            var windowHelper = new WindowInteropHelper(this);
             // GWL_EXSTYLE is read, WS_EX_TOOLWINDOW is OR-ed in and the result is
             // written back. A tool window is left out of the Alt+Tab switcher. This runs on Loaded
             // because the window handle does not exist before then.
-            var exstyle = (int)GetWindowLong(hwnd.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
+            var exstyle = (int)GetWindowLong(windowHelper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
             exstyle |= (int)ExtendedWindowStyles.WS_EX_TOOLWINDOW;
-            SetWindowLong(hwnd.Handle, (int)GetWindowLongFields.GWL_EXSTYLE, (IntPtr)exstyle);
+            SetWindowLong(windowHelper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE, (IntPtr)exstyle);
         }
 
         [Flags]

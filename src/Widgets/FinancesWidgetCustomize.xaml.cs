@@ -184,34 +184,34 @@ namespace FenleZa.Widgets
             // have only one parent, so one item cannot sit in two combo boxes. Content is the
             // FontFamily itself, whose ToString() gives the family name that the font
             // SelectionChanged handlers save.
-            InstalledFontCollection ifc = new();
-            foreach (System.Drawing.FontFamily fm in ifc.Families)
+            InstalledFontCollection installedFonts = new();
+            foreach (System.Drawing.FontFamily font in installedFonts.Families)
             {
-                FontFamily fmula = new(fm.Name);
+                FontFamily fontFamily = new(font.Name);
 
-                ComboBoxItem fmcbi = new();
-                fmcbi.FontFamily = fmula;
-                fmcbi.Content = fmula;
+                ComboBoxItem valueItem = new();
+                valueItem.FontFamily = fontFamily;
+                valueItem.Content = fontFamily;
 
-                FinancesValueFontFamilyComboBox.Items.Add(fmcbi);
+                FinancesValueFontFamilyComboBox.Items.Add(valueItem);
 
-                ComboBoxItem fmcbi1 = new();
-                fmcbi1.FontFamily = fmula;
-                fmcbi1.Content = fmula;
+                ComboBoxItem differenceItem = new();
+                differenceItem.FontFamily = fontFamily;
+                differenceItem.Content = fontFamily;
 
-                FinancesDifferenceFontFamilyComboBox.Items.Add(fmcbi1);
+                FinancesDifferenceFontFamilyComboBox.Items.Add(differenceItem);
 
-                ComboBoxItem fmcbi2 = new();
-                fmcbi2.FontFamily = fmula;
-                fmcbi2.Content = fmula;
+                ComboBoxItem nameItem = new();
+                nameItem.FontFamily = fontFamily;
+                nameItem.Content = fontFamily;
 
-                FinancesNameFontFamilyComboBox.Items.Add(fmcbi2);
+                FinancesNameFontFamilyComboBox.Items.Add(nameItem);
 
-                ComboBoxItem fmcbi3 = new();
-                fmcbi3.FontFamily = fmula;
-                fmcbi3.Content = fmula;
+                ComboBoxItem shortNameItem = new();
+                shortNameItem.FontFamily = fontFamily;
+                shortNameItem.Content = fontFamily;
 
-                FinancesShortNameFontFamilyComboBox.Items.Add(fmcbi3);
+                FinancesShortNameFontFamilyComboBox.Items.Add(shortNameItem);
             }
 
             FinancesValueFontFamilyComboBox.Text = ini.KeyExists("FinancesValueFont", "Appearance") ? ini.Read("FinancesValueFont", "Appearance") : "Segoe UI Variable Display";
@@ -400,14 +400,14 @@ namespace FenleZa.Widgets
             // position.
             for (int i = 0; i < ParentMainWindow.AllWidgets.Count; i++)
             {
-                Utility.Widget WinInstance = ParentMainWindow.AllWidgets[i];
-                if (WinInstance.ID == ID)
+                Utility.Widget widget = ParentMainWindow.AllWidgets[i];
+                if (widget.ID == ID)
                 {
-                    WinInstance.Name = ParentMainWindow.AllWidgets[i].Name;
-                    WinInstance.CanConfig = true;
+                    widget.Name = ParentMainWindow.AllWidgets[i].Name;
+                    widget.CanConfig = true;
 
                     ParentMainWindow.AllWidgets.RemoveAt(i);
-                    ParentMainWindow.AllWidgets.Insert(i, WinInstance);
+                    ParentMainWindow.AllWidgets.Insert(i, widget);
                 }
             }
 
@@ -786,11 +786,11 @@ namespace FenleZa.Widgets
                     "|" + SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "") :
                     SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", "") + "|", ""), "Preferences");
 
-                string sbcbt = SymbolComboBox.Text;
+                string removedSymbol = SymbolComboBox.Text;
 
                 // Items are strings, so Remove matches the entry by its text. The first remaining
                 // entry then becomes the selection and is saved as Symbol.
-                SymbolComboBox.Items.Remove(sbcbt);
+                SymbolComboBox.Items.Remove(removedSymbol);
                 SymbolComboBox.SelectedIndex = SymbolComboBox.Items.Count != 0 ? 0 : -1;
 
                 ini.Write("Symbol", SymbolComboBox.SelectedValue.ToString().Replace("System.Windows.Controls.ComboBoxItem: ", ""), "Preferences");

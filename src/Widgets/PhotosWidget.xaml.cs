@@ -344,9 +344,9 @@ namespace FenleZa.Widgets
                 }
 
                 PhotoText = WidgetFile.KeyExists("PhotoText", "Preferences") ? WidgetFile.Read("PhotoText", "Preferences") : "My Photos";
-                int clockFontSize = MoreUtilities.GetNumberFromIni("PhotoTextFontSize", "Appearance", 48, WidgetFile);
+                int photoTextFontSize = MoreUtilities.GetNumberFromIni("PhotoTextFontSize", "Appearance", 48, WidgetFile);
                 // A stored font size of 0 falls back to 45.
-                PhotoTextTextBlock.FontSize = clockFontSize == 0 ? 45 : clockFontSize;
+                PhotoTextTextBlock.FontSize = photoTextFontSize == 0 ? 45 : photoTextFontSize;
                 // The colour string is parsed by ColorConverter. Without a stored colour, the text
                 // is opaque white.
                 PhotoTextTextBlock.Foreground = WidgetFile.KeyExists("PhotoTextForeground", "Appearance") ? new SolidColorBrush((Color)ColorConverter.ConvertFromString(WidgetFile.Read("PhotoTextForeground", "Appearance"))) : new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
@@ -435,16 +435,16 @@ namespace FenleZa.Widgets
                 else if (TransitionType == "Push Out")
                 {
                     BackgroundBorder2.Opacity = 1;
-                    ThicknessAnimation myDoubleAnimation = new ThicknessAnimation();
+                    ThicknessAnimation myThicknessAnimation = new ThicknessAnimation();
                     // Border2 starts one window height below its place and slides up into it. With
                     // Height 150 the margin goes from (L, 150, R, -150) to (0, 0, 0, 0).
-                    myDoubleAnimation.From = new Thickness(BackgroundBorder2.Margin.Left, Height, BackgroundBorder2.Margin.Right, Height * -1);
-                    myDoubleAnimation.To = new Thickness(0, 0, 0, 0);
-                    myDoubleAnimation.AccelerationRatio = 0.5;
-                    myDoubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(TransitionDuration));
-                    FadeAnimationStoryboard.Children.Add(myDoubleAnimation);
-                    Storyboard.SetTarget(myDoubleAnimation, BackgroundBorder2);
-                    Storyboard.SetTargetProperty(myDoubleAnimation, new PropertyPath(FrameworkElement.MarginProperty));
+                    myThicknessAnimation.From = new Thickness(BackgroundBorder2.Margin.Left, Height, BackgroundBorder2.Margin.Right, Height * -1);
+                    myThicknessAnimation.To = new Thickness(0, 0, 0, 0);
+                    myThicknessAnimation.AccelerationRatio = 0.5;
+                    myThicknessAnimation.Duration = new Duration(TimeSpan.FromSeconds(TransitionDuration));
+                    FadeAnimationStoryboard.Children.Add(myThicknessAnimation);
+                    Storyboard.SetTarget(myThicknessAnimation, BackgroundBorder2);
+                    Storyboard.SetTargetProperty(myThicknessAnimation, new PropertyPath(FrameworkElement.MarginProperty));
                 }
 
                 FadeAnimationStoryboard.Begin();
@@ -478,16 +478,16 @@ namespace FenleZa.Widgets
                 else if (TransitionType == "Push Out")
                 {
                     BackgroundBorder2.Opacity = 1;
-                    ThicknessAnimation myDoubleAnimation = new ThicknessAnimation();
-                    myDoubleAnimation.From = new Thickness(BackgroundBorder2.Margin.Left, BackgroundBorder2.Margin.Top, BackgroundBorder2.Margin.Right, BackgroundBorder2.Margin.Bottom);
+                    ThicknessAnimation myThicknessAnimation = new ThicknessAnimation();
+                    myThicknessAnimation.From = new Thickness(BackgroundBorder2.Margin.Left, BackgroundBorder2.Margin.Top, BackgroundBorder2.Margin.Right, BackgroundBorder2.Margin.Bottom);
                     // Border2 slides up out of view and stays opaque, which uncovers Border1. The
                     // next Border1ToBorder2 push starts again from below.
-                    myDoubleAnimation.To = new Thickness(0, Height * -1, 0, Height);
-                    myDoubleAnimation.AccelerationRatio = 0.5;
-                    myDoubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(TransitionDuration));
-                    FadeAnimationStoryboard.Children.Add(myDoubleAnimation);
-                    Storyboard.SetTarget(myDoubleAnimation, BackgroundBorder2);
-                    Storyboard.SetTargetProperty(myDoubleAnimation, new PropertyPath(FrameworkElement.MarginProperty));
+                    myThicknessAnimation.To = new Thickness(0, Height * -1, 0, Height);
+                    myThicknessAnimation.AccelerationRatio = 0.5;
+                    myThicknessAnimation.Duration = new Duration(TimeSpan.FromSeconds(TransitionDuration));
+                    FadeAnimationStoryboard.Children.Add(myThicknessAnimation);
+                    Storyboard.SetTarget(myThicknessAnimation, BackgroundBorder2);
+                    Storyboard.SetTargetProperty(myThicknessAnimation, new PropertyPath(FrameworkElement.MarginProperty));
                 }
 
                 FadeAnimationStoryboard.Begin();

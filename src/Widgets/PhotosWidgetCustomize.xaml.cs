@@ -214,8 +214,8 @@ namespace FenleZa.Widgets
         {
             if (CanSetValues == true)
             {
-                IniFile PhotosWidgetPlugin = new IniFile($"{AppDataURL}FenleZa\\Widgets\\widget_{ID}.ini");
-                PhotosWidgetPlugin.Write("CanMove", CanMoveToggleSwitch.IsOn.ToString(), "Main");
+                IniFile PhotosWidgetFile = new IniFile($"{AppDataURL}FenleZa\\Widgets\\widget_{ID}.ini");
+                PhotosWidgetFile.Write("CanMove", CanMoveToggleSwitch.IsOn.ToString(), "Main");
                 RefreshWidget();
             }
         }

@@ -322,11 +322,11 @@ namespace FenleZa.Widgets
         /// </summary>
         private void RefreshWidget()
         {
-            foreach (WeatherWidget widget_W in Application.Current.Windows.OfType<WeatherWidget>().ToList())
+            foreach (WeatherWidget widget in Application.Current.Windows.OfType<WeatherWidget>().ToList())
             {
-                if (widget_W.ID == ID)
+                if (widget.ID == ID)
                 {
-                    widget_W.InitializeWidget();
+                    widget.InitializeWidget();
                 }
             }
         }

@@ -208,7 +208,7 @@ namespace FenleZa.Utility.Windows {
             Clipboard.SetText(Information);
         }
 
-        private void ModernErrorDialogWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void NewYearDialogWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Stops further ticks from queuing work on a window that is closing.
             CheckAppTheme.Stop();

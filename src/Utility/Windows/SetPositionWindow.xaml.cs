@@ -51,9 +51,9 @@ namespace FenleZa.Utility.Windows
 
             // Left and Top must exist and parse with double.Parse under the current culture.
             // Otherwise the constructor throws before the dialog opens.
-            var IniIncrement = new IniFile(AppDataURL + "FenleZa\\Widgets\\widget_" + ID + ".ini");
-            PosXNumberBox.Value = double.Parse(IniIncrement.Read("Left", "Main"));
-            PosYNumberBox.Value = double.Parse(IniIncrement.Read("Top", "Main"));
+            var WidgetIni = new IniFile(AppDataURL + "FenleZa\\Widgets\\widget_" + ID + ".ini");
+            PosXNumberBox.Value = double.Parse(WidgetIni.Read("Left", "Main"));
+            PosYNumberBox.Value = double.Parse(WidgetIni.Read("Top", "Main"));
 
             CheckAppTheme.Interval = 50;
             CheckAppTheme.Elapsed += CheckAppTheme_Elapsed;
@@ -246,8 +246,8 @@ namespace FenleZa.Utility.Windows
             {
                 // Any failure in writing, parsing or moving shows its message, and this window
                 // stays open so the values can be corrected.
-                var MessageBoxContent = new ModernErrorWindow();
-                MessageBoxContent.ShowErrorWindow(EXC.Message);
+                var ErrorWindow = new ModernErrorWindow();
+                ErrorWindow.ShowErrorWindow(EXC.Message);
             }
         }
         /// <summary>
